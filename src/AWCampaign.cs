@@ -239,7 +239,7 @@ public sealed class AWCampaign : MonoBehaviour
     void Signal(int team,string message,Vector3 at){signal[team]=message+" · "+Place(at);signalUntil[team]=Time.time+5;}
     public void NestHit(AWColonyNest nest)
     {
-        if(RoyalEconomy&&nest.kind!=AWColonyNest.Kind.Normal){RoyalTargetHit(nest);return;}
+        if(RoyalEconomy&&nest.kind!=AWColonyNest.Kind.Nest){RoyalTargetHit(nest);return;}
         if(RoyalEconomy&&nest.IsDestroyed){Signal(nest.team,"Brutkammer zerstört",nest.transform.position);return;}
         if(Time.time<nestWarning[nest.team])return;nestWarning[nest.team]=Time.time+5;Signal(nest.team,"Nest wird angegriffen",nest.transform.position);
     }
@@ -492,7 +492,7 @@ public sealed class AWCampaign : MonoBehaviour
         // does, alternate stays empty.
         foreach(float z in new[]{side*21,-side*21,side*27})
         {
-            Vector3 bend=new Vector3((from.x+end.x)*.5f,.2f,z);var first=TransportPath(from,bend),second=TransportPath(bend,end);
+            Vector3 bend=new Vector3((from.x+end.x)*.5f,.2f,z);List<Vector3> first=TransportPath(from,bend),second=TransportPath(bend,end);
             // The first point of the second leg duplicates the bend and is dropped.
             if(first.Count<2||second.Count<2)continue;second.RemoveAt(0);first.AddRange(second);
             if(PathLength(first)>direct+2.4f){point.alternate=first;return;}

@@ -72,3 +72,16 @@ public static class AWClassCatalog
         return names[Mathf.Abs(species) % names.Length];
     }
 }
+
+/// <summary>
+/// Indices into AWClassCatalog.Species for the species that lead workers.
+/// </summary>
+public static class AWSpecies
+{
+    public const int Ants = 0, Termites = 1, Wasps = 3, Bees = 4;
+}
+
+/// <summary>
+/// Species indices of the special tanks: the dung beetle (Käfer) and the door tank (Ameisen).
+/// </summary>
+public enum WormSpecies { Scorpion = 0, DungBeetle = 2 }

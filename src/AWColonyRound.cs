@@ -48,7 +48,7 @@ public sealed class AWColonyRound : MonoBehaviour
     public AWMatchMode.Mode Mode => GetComponent<AWMatchMode>().mode;
     public string ModeName => GetComponent<AWMatchMode>().DisplayName;
     bool UsesControlPoint => controlPoint
-        && Mode is AWMatchMode.Mode.ControlPoint or AWMatchMode.Mode.Domination;
+        && Mode is AWMatchMode.Mode.FactionBattle or AWMatchMode.Mode.Ultimate;
     public void FinishField(int team) { if (Winner == 0) Winner = team; }
     void Awake() => Current = this;
     void OnDestroy() { if (Current == this) Current = null; }

@@ -7,7 +7,7 @@ public sealed class AWForestDecorator:MonoBehaviour{
     /// building the forest twice.
     /// </summary>
     private static bool applied;[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
-    private static void DecorateForest(){Scene s=SceneManager.GetActiveScene();if(applied||s.name!="Testarena")return;var rules=Object.FindAnyObjectByType<AWMapRules>();if(!rules||rules.kind!=MapKind.AbsoluteWeapon)return;applied=true;GameObject root=new("Waldlandschaft · großes Spielfeld");ReplaceGround();var material=Material("Waldboden mit Pfaden",Color.white);material.mainTexture=MakeGroundTexture();CreateTerrain(root.transform,material);
+    private static void DecorateForest(){Scene s=SceneManager.GetActiveScene();if(applied||s.name!="Testarena")return;var rules=Object.FindAnyObjectByType<AWMapRules>();if(!rules||rules.kind!=AWMapRules.MapKind.AbsoluteWeapon)return;applied=true;GameObject root=new("Waldlandschaft · großes Spielfeld");ReplaceGround();var material=Material("Waldboden mit Pfaden",Color.white);material.mainTexture=MakeGroundTexture();CreateTerrain(root.transform,material);
         // The seed is fixed, so the same layout appears on every run. Trees draw from the
         // generator before ground details do, so changing the tree count moves every bush and
         // rock.

@@ -77,15 +77,15 @@ public static class AWUltimateHUD {
 			Card(x,y,cardW,cardH,AWUi.Glyph.Burst,"Q","ULTIMATE",ready?0:-Mathf.Clamp(player.ultimateCharge,0,99),ready?AWUi.Gold:AWUi.Dim);
 			x-=cardW+cardGap;
 		}
-		Card(x,y,cardW,cardH,t.role=="Support"?AWUi.Glyph.Mending:AWUi.Glyph.Dash,"E",AbilityTwo(t),player.Ability2Left,AWUi.Gold);
+		Card(x,y,cardW,cardH,t.role=="Support"?AWUi.Glyph.Heal:AWUi.Glyph.Dash,"E",AbilityTwo(t),player.Ability2Left,AWUi.Gold);
 		x-=cardW+cardGap;
-		Card(x,y,cardW,cardH,t.role=="Tank"?AWUi.Glyph.Guard:t.role=="Support"?AWUi.Glyph.Mending:AWUi.Glyph.Dash,"Shift",AbilityOne(t),player.Ability1Left,AWUi.Gold);
+		Card(x,y,cardW,cardH,t.role=="Tank"?AWUi.Glyph.Shield:t.role=="Support"?AWUi.Glyph.Heal:AWUi.Glyph.Dash,"Shift",AbilityOne(t),player.Ability1Left,AWUi.Gold);
 		x-=cardW+cardGap;
 		bool alt=t.role=="Support"||t.role=="Grenade";
 		// Tanks always get 0 here, so their right-click card always looks ready.
-		Card(x,y,cardW,cardH,t.role=="Support"?AWUi.Glyph.Mending:t.role=="Tank"?AWUi.Glyph.Guard:AWUi.Glyph.Volley,"RMB",t.role=="Support"?"HEILUNG":t.role=="Tank"?"PANZERUNG":t.role=="Grenade"?"STREUWURF":"ANGRIFF",alt?player.VolleyLeft:t.role=="Tank"?0:player.AttackLeft,AWUi.Gold);
+		Card(x,y,cardW,cardH,t.role=="Support"?AWUi.Glyph.Heal:t.role=="Tank"?AWUi.Glyph.Shield:AWUi.Glyph.Target,"RMB",t.role=="Support"?"HEILUNG":t.role=="Tank"?"PANZERUNG":t.role=="Grenade"?"STREUWURF":"ANGRIFF",alt?player.VolleyLeft:t.role=="Tank"?0:player.AttackLeft,AWUi.Gold);
 		x-=cardW+cardGap;
-		Card(x,y,cardW,cardH,t.role=="Rocket"||t.role=="Grenade"?AWUi.Glyph.Burst:AWUi.Glyph.Spark,"LMB",t.role=="Rocket"?"RAKETE":t.role=="Grenade"?"GRANATE":"ANGRIFF",player.AttackLeft,AWUi.Gold);
+		Card(x,y,cardW,cardH,t.role=="Rocket"||t.role=="Grenade"?AWUi.Glyph.Burst:AWUi.Glyph.Jaw,"LMB",t.role=="Rocket"?"RAKETE":t.role=="Grenade"?"GRANATE":"ANGRIFF",player.AttackLeft,AWUi.Gold);
 		AWUi.End();
 	}
 	static void Card(float x,float y,float w,float h,AWUi.Glyph glyph,string key,string name,float left,Color tint){
