@@ -49,11 +49,13 @@ public sealed class AWKreedz : MonoBehaviour
         Vector3 at = player.transform.position;
         if (started < 0 && reached == 0 && Near(at, checkpoints[0], 1.5f)) return;
         if (started < 0) started = Time.time;
-        if (reached + 1 < checkpoints.Length && Near(at, checkpoints[reached + 1], 1.6f))
-        {
-            reached++;
-            if (reached == checkpoints.Length - 1) { finished = Time.time; return; }
-        }
+        for (int i = checkpoints.Length - 1; i > reached; i--)
+            if (Near(at, checkpoints[i], 1.6f))
+            {
+                reached = i;
+                if (reached == checkpoints.Length - 1) { finished = Time.time; return; }
+                break;
+            }
         // Falling well below the checkpoint, or into the creek bed, brings the player back to it.
         if (at.y < checkpoints[reached].position.y - 3f) player.TeleportKreedz(checkpoints[reached].position + Vector3.up * .6f);
     }
