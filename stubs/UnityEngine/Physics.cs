@@ -31,8 +31,10 @@ namespace UnityEngine
         internal abstract void Place();
         /// <summary>Where a sphere of radius r moving from o along the unit d first touches the shape; a start inside does not count.</summary>
         internal abstract bool Cast(Vector3 o, Vector3 d, float r, float max, out float t, out Vector3 normal);
+        /// <summary>The point of the shape nearest to p; p itself when p lies inside.</summary>
+        public abstract Vector3 ClosestPoint(Vector3 p);
         /// <summary>Distance from p to the shape's surface, 0 inside.</summary>
-        internal abstract float Distance(Vector3 p);
+        internal float Distance(Vector3 p) => (p - ClosestPoint(p)).magnitude;
     }
 
     /// <summary>A segment swept by a radius: spheres and capsules, and so also character controllers.</summary>
@@ -49,7 +51,7 @@ namespace UnityEngine
             var ab = b - a; float l = Vector3.Dot(ab, ab);
             return l < 1e-10f ? a : a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / l);
         }
-        internal override float Distance(Vector3 p) { Prepare(); return Mathf.Max(0, (p - Closest(p)).magnitude - radius0); }
+        public override Vector3 ClosestPoint(Vector3 p) { Prepare(); var c = Closest(p); var d = p - c; return d.magnitude <= radius0 ? p : c + d.normalized * radius0; }
         internal override bool Cast(Vector3 o, Vector3 d, float r, float max, out float t, out Vector3 normal)
         {
             Prepare(); float R = radius0 + r; t = 0; normal = Vector3.zero;
@@ -152,7 +154,7 @@ namespace UnityEngine
         bool Sweep(Vector3 from, Vector3 dir, float distance, out RaycastHit hit)
         {
             var self = transform;
-            return Physics.First(from, dir, rad, distance, Physics.AllLayers, QueryTriggerInteraction.Ignore, c => c.transform.IsChildOf(self), out hit);
+            return Physics.First(from, dir, rad, distance, Physics.AllLayers, QueryTriggerInteraction.Ignore, c => c.transform.IsChildOf(self), out hit, true);
         }
     }
 
@@ -169,11 +171,11 @@ namespace UnityEngine
             for (int i = 0; i < 3; i++) extent += new Vector3(Mathf.Abs(axes[i].x), Mathf.Abs(axes[i].y), Mathf.Abs(axes[i].z)) * half[i];
             box = new Bounds(middle, extent * 2);
         }
-        internal override float Distance(Vector3 p)
+        public override Vector3 ClosestPoint(Vector3 p)
         {
-            Prepare(); var q = p - middle; float sum = 0;
-            for (int i = 0; i < 3; i++) { float v = Mathf.Abs(Vector3.Dot(q, axes[i])) - half[i]; if (v > 0) sum += v * v; }
-            return Mathf.Sqrt(sum);
+            Prepare(); var q = p - middle; var at = middle;
+            for (int i = 0; i < 3; i++) at += axes[i] * Mathf.Clamp(Vector3.Dot(q, axes[i]), -half[i], half[i]);
+            return at;
         }
         internal override bool Cast(Vector3 o, Vector3 d, float r, float max, out float t, out Vector3 normal)
         {
@@ -206,13 +208,13 @@ namespace UnityEngine
             var b = mesh.bounds; box = new Bounds(toWorld.MultiplyPoint(b.center), Vector3.zero);
             for (int i = 0; i < 8; i++) box.Encapsulate(toWorld.MultiplyPoint(b.center + Vector3.Scale(b.extents, new Vector3((i & 1) * 2 - 1, (i & 2) - 1, (i & 4) / 2 - 1))));
         }
-        internal override float Distance(Vector3 p)
+        public override Vector3 ClosestPoint(Vector3 p)
         {
-            Prepare(); if (mesh == null) return float.MaxValue;
-            var grid = mesh.Grid; var local = toLocal.MultiplyPoint(p); float best = float.MaxValue;
+            Prepare(); if (mesh == null) return transform.position;
+            var grid = mesh.Grid; var local = toLocal.MultiplyPoint(p); float best = float.MaxValue; var at = local;
             foreach (int tri in grid.Near(local, Vector3.zero, 0, 5))
-                best = Mathf.Min(best, (local - grid.Closest(tri, local)).magnitude);
-            return best * scale;
+            { var c = grid.Closest(tri, local); if ((local - c).sqrMagnitude < best) { best = (local - c).sqrMagnitude; at = c; } }
+            return best == float.MaxValue ? transform.position : toWorld.MultiplyPoint(at);
         }
         internal override bool Cast(Vector3 o, Vector3 d, float r, float max, out float t, out Vector3 normal)
         {
@@ -322,21 +324,31 @@ namespace UnityEngine
             }
             return true;
         }
-        static List<RaycastHit> Hits(Vector3 o, Vector3 direction, float r, float max, int mask, QueryTriggerInteraction q, Func<Collider, bool> skip = null)
+        /// <summary>With touching, a shape that the sphere already overlaps and moves into counts as a hit at distance 0.</summary>
+        static List<RaycastHit> Hits(Vector3 o, Vector3 direction, float r, float max, int mask, QueryTriggerInteraction q, Func<Collider, bool> skip = null, bool touching = false)
         {
             var hits = new List<RaycastHit>(); var d = direction.normalized; if (d.sqrMagnitude < .5f) return hits;
             foreach (var c in Candidates(mask, q).ToList())
             {
                 if (skip != null && skip(c)) continue;
                 c.Prepare(); if (!Touches(c.box, o, d, r, max)) continue;
-                if (c.Cast(o, d, r, max, out float t, out var n)) hits.Add(new RaycastHit { distance = t, normal = n, point = o + d * t - n * r, collider = c });
+                if (touching)
+                {
+                    var near = c.ClosestPoint(o); var away = o - near;
+                    if (away.magnitude < r)
+                    {
+                        var n = away.magnitude > 1e-5f ? away.normalized : -d;
+                        if (Vector3.Dot(n, d) < 0) { hits.Add(new RaycastHit { distance = 0, normal = n, point = near, collider = c }); continue; }
+                    }
+                }
+                if (c.Cast(o, d, r, max, out float t, out var normal)) hits.Add(new RaycastHit { distance = t, normal = normal, point = o + d * t - normal * r, collider = c });
             }
             hits.Sort((x, y) => x.distance.CompareTo(y.distance));
             return hits;
         }
-        internal static bool First(Vector3 o, Vector3 d, float r, float max, int mask, QueryTriggerInteraction q, Func<Collider, bool> skip, out RaycastHit hit)
+        internal static bool First(Vector3 o, Vector3 d, float r, float max, int mask, QueryTriggerInteraction q, Func<Collider, bool> skip, out RaycastHit hit, bool touching = false)
         {
-            var hits = Hits(o, d, r, max, mask, q, skip); hit = hits.FirstOrDefault(); return hits.Count > 0;
+            var hits = Hits(o, d, r, max, mask, q, skip, touching); hit = hits.FirstOrDefault(); return hits.Count > 0;
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(origin, direction, out _, maxDistance, layerMask, q);
