@@ -41,6 +41,25 @@ public class MapTests
     }
 
     [Fact]
+    public void WalledInGoalHasNoRoute()
+    {
+        Play.Boot("Zuckerberg");
+        foreach (var (at, size) in new[] { (new Vector3(10, 1.5f, 3), new Vector3(7, 3, 1)), (new Vector3(10, 1.5f, -3), new Vector3(7, 3, 1)), (new Vector3(7, 1.5f, 0), new Vector3(1, 3, 7)), (new Vector3(13, 1.5f, 0), new Vector3(1, 3, 7)) })
+        { var wall = GameObject.CreatePrimitive(PrimitiveType.Cube); wall.transform.position = at; wall.transform.localScale = size; }
+        var navigation = new GameObject("Bodennavigation").AddComponent<AWNavigation>();
+        Assert.Empty(navigation.Route(new Vector3(-10, .1f, 0), new Vector3(10, .1f, 0)));
+        Assert.Empty(navigation.Route(new Vector3(-200, .1f, 0), new Vector3(-10, .1f, 0)));
+    }
+
+    [Theory]
+    [InlineData("Huegelkrieg", 0, 1)] [InlineData("Teichkarte", 14, 14)] [InlineData("Flugkarte", 3, 3)] [InlineData("Zuckerberg", 0, 1)]
+    public void MapRulesPlaceTheSpeciesTheyAdmit(string scene, int first, int second)
+    {
+        Play.Boot(scene);
+        Assert.All(Play.Fighters, f => Assert.Equal(f.Team.team == 1 ? first : second, f.Team.species));
+    }
+
+    [Fact]
     public void TeamBattleBotReachesAndHurtsAnEnemy()
     {
         Play.Boot("Teamkampf");
