@@ -77,13 +77,13 @@ namespace UnityEngine
         public TextAnchor alignment;
         public FontStyle fontStyle;
         public TextClipping clipping;
-        public bool wordWrap, richText;
+        public bool wordWrap;
         public RectOffset padding = new RectOffset();
         public GUIStyleState normal = new GUIStyleState();
         public GUIStyle() { }
         public GUIStyle(GUIStyle other)
         {
-            fontSize = other.fontSize; alignment = other.alignment; fontStyle = other.fontStyle; clipping = other.clipping; wordWrap = other.wordWrap; richText = other.richText;
+            fontSize = other.fontSize; alignment = other.alignment; fontStyle = other.fontStyle; clipping = other.clipping; wordWrap = other.wordWrap;
             padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom); normal = new GUIStyleState { textColor = other.normal.textColor };
         }
         public static GUIStyle none => new GUIStyle();
@@ -98,8 +98,6 @@ namespace UnityEngine
     public class GUISkin
     {
         public GUIStyle label = new GUIStyle { fontSize = 13, normal = { textColor = Color.white } };
-        public GUIStyle box = new GUIStyle { fontSize = 13, alignment = TextAnchor.UpperCenter, normal = { textColor = Color.white } };
-        public GUIStyle button = new GUIStyle { fontSize = 13, alignment = TextAnchor.MiddleCenter, normal = { textColor = Color.white } };
     }
 
     /// <summary>One text that a frame's OnGUI drew, with its rect on the screen.</summary>
@@ -111,7 +109,7 @@ namespace UnityEngine
 
     public static class GUI
     {
-        public static Color color = Color.white, backgroundColor = Color.white, contentColor = Color.white;
+        public static Color color = Color.white, backgroundColor = Color.white;
         public static bool enabled = true;
         public static int depth;
         public static Matrix4x4 matrix = Matrix4x4.identity;
@@ -126,7 +124,7 @@ namespace UnityEngine
 
         internal static void BeginFrame() => frame = new List<DrawnText>();
         internal static void EndFrame() { Drawn = frame; click = null; }
-        internal static void Reset() { matrix = Matrix4x4.identity; color = backgroundColor = contentColor = Color.white; enabled = true; depth = 0; }
+        internal static void Reset() { matrix = Matrix4x4.identity; color = backgroundColor = Color.white; enabled = true; depth = 0; }
         static Rect OnScreen(Rect r)
         {
             Vector3 a = matrix.MultiplyPoint(new Vector3(r.x, r.y)), b = matrix.MultiplyPoint(new Vector3(r.xMax, r.yMax));
@@ -137,9 +135,7 @@ namespace UnityEngine
         public static void Label(Rect r, string text) => Record(r, text);
         public static void Label(Rect r, string text, GUIStyle style) => Record(r, text);
         public static void Label(Rect r, GUIContent content, GUIStyle style) => Record(r, content?.text);
-        public static void Box(Rect r, string text) => Record(r, text);
         public static void Box(Rect r, string text, GUIStyle style) => Record(r, text);
-        public static bool Button(Rect r, string text) => Button(r, new GUIContent(text), skin.button);
         public static bool Button(Rect r, string text, GUIStyle style) => Button(r, new GUIContent(text), style);
         /// <summary>True for the first enabled button whose rect holds this frame's click.</summary>
         public static bool Button(Rect r, GUIContent content, GUIStyle style)

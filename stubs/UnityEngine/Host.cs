@@ -93,7 +93,6 @@ namespace UnityEngine
             byType.Clear(); behaviours.Clear(); pendingAwake.Clear(); doomed.Clear(); invokes.Clear(); routines.Clear(); nextScene = null;
         }
 
-        internal static void Created(GameObject g) { }
         internal static void Register(Component c)
         {
             if (!byType.TryGetValue(c.GetType(), out var list)) byType[c.GetType()] = list = new List<Component>();

@@ -21,7 +21,6 @@ namespace UnityEngine
         string objectName = "";
         public virtual string name { get => objectName; set => objectName = value; }
         public HideFlags hideFlags;
-        public int GetInstanceID() => id;
         static bool Dead(Object o) => o is null || o.destroyed;
         /// <summary>A destroyed object counts as null, as in the engine.</summary>
         public static implicit operator bool(Object o) => !Dead(o);
@@ -57,7 +56,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         bool active = true;
         public int layer;
-        public string tag = "Untagged";
         public Transform transform { get; }
         public GameObject gameObject => this;
         public SceneManagement.Scene scene { get; internal set; }
@@ -66,7 +64,6 @@ namespace UnityEngine
         {
             this.name = name; scene = ActiveScene.current;
             transform = new Transform(); Attach(transform);
-            Host.Created(this);
         }
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -119,7 +116,7 @@ namespace UnityEngine
         /// <summary>A copy of this hierarchy; each component is a field-by-field copy.</summary>
         internal GameObject Clone(Transform parent)
         {
-            var copy = new GameObject(name) { layer = layer, tag = tag, active = active };
+            var copy = new GameObject(name) { layer = layer, active = active };
             copy.transform.SetParent(parent, false);
             copy.transform.localPosition = transform.localPosition; copy.transform.localRotation = transform.localRotation; copy.transform.localScale = transform.localScale;
             foreach (var c in components.Where(c => !(c is Transform) && !c.destroyed))
@@ -136,10 +133,7 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
-        public string tag => gameObject.tag;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
@@ -196,18 +190,14 @@ namespace UnityEngine
             set => localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
         }
         public Vector3 lossyScale => parentTransform == null ? localScl : Vector3.Scale(parentTransform.lossyScale, localScl);
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
+        public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
-        public Transform root => parentTransform == null ? this : parentTransform.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
-        public Matrix4x4 localToWorldMatrix { get { Refresh(); return toWorld; } }
-        public Matrix4x4 worldToLocalMatrix { get { Refresh(); return toLocal; } }
+        internal Matrix4x4 localToWorldMatrix { get { Refresh(); return toWorld; } }
+        internal Matrix4x4 worldToLocalMatrix { get { Refresh(); return toLocal; } }
         void Refresh()
         {
             if (cachedEpoch == epoch) return;
@@ -248,8 +238,6 @@ namespace UnityEngine
         public bool IsChildOf(Transform other) { for (var t = this; t != null; t = t.parentTransform) if (t == other) return true; return false; }
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint(p);
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint(p);
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public void Rotate(float x, float y, float z) => localRotation = localRot * Quaternion.Euler(x, y, z);
         public void Rotate(Vector3 axis, float angle, Space space = Space.Self)
         {

@@ -7,8 +7,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
+    /// <summary>There are no trigger colliders here, so every choice queries the same colliders.</summary>
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    [Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
 
     public struct RaycastHit
     {
@@ -21,7 +21,6 @@ namespace UnityEngine
     public abstract class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
         int placedAt = -1;
         internal Bounds box;
         public Bounds bounds { get { Prepare(); return box; } }
@@ -110,15 +109,15 @@ namespace UnityEngine
         public float height { get => h; set { h = value; Moved(); } }
         public float radius { get => rad; set { rad = value; Moved(); } }
         public Vector3 center { get => middle; set { middle = value; Moved(); } }
-        public float stepOffset = .3f, skinWidth = .02f, slopeLimit = 45;
+        const float stepOffset = .3f, skinWidth = .02f;
         public bool isGrounded { get; private set; }
         float Half => Mathf.Max(0, h * .5f - rad);
         internal override void Place() { var c = transform.position + middle; SetShape(c - Vector3.up * Half, c + Vector3.up * Half, rad); }
 
-        public CollisionFlags Move(Vector3 motion)
+        public void Move(Vector3 motion)
         {
-            if (!enabled || !gameObject.activeInHierarchy) return CollisionFlags.None;
-            var flags = CollisionFlags.None; var position = transform.position;
+            if (!enabled || !gameObject.activeInHierarchy) return;
+            var position = transform.position;
             Vector3 Low(Vector3 at) => at + middle - Vector3.up * Half;
             // Sideways: the lower sphere, lifted by the step height, and the upper one slide along what they meet.
             var rest = new Vector3(motion.x, 0, motion.z);
@@ -129,7 +128,7 @@ namespace UnityEngine
                 bool hitLow = Sweep(low, dir, length + skinWidth, out var lowHit), hitHigh = Sweep(high, dir, length + skinWidth, out var highHit);
                 if (!hitLow && !hitHigh) { position += rest; break; }
                 var hit = !hitHigh || hitLow && lowHit.distance < highHit.distance ? lowHit : highHit;
-                float go = Mathf.Max(0, hit.distance - skinWidth); position += dir * go; flags |= CollisionFlags.Sides;
+                float go = Mathf.Max(0, hit.distance - skinWidth); position += dir * go;
                 var wall = new Vector3(hit.normal.x, 0, hit.normal.z).normalized;
                 rest = dir * (length - go); rest -= wall * Vector3.Dot(rest, wall);
             }
@@ -138,23 +137,21 @@ namespace UnityEngine
             {
                 var top = position + middle + Vector3.up * Half;
                 float rise = Sweep(top, Vector3.up, motion.y + skinWidth, out var ceiling) ? Mathf.Max(0, ceiling.distance - skinWidth) : motion.y;
-                if (rise < motion.y) flags |= CollisionFlags.Above;
                 position.y += rise;
             }
             else
             {
                 // The ground within the step height below, or within this fall, carries the capsule.
                 var start = Low(position) + Vector3.up * stepOffset; float reach = stepOffset - motion.y + skinWidth;
-                if (Sweep(start, Vector3.down, reach, out var ground)) { position.y += stepOffset - ground.distance; isGrounded = true; flags |= CollisionFlags.Below; }
+                if (Sweep(start, Vector3.down, reach, out var ground)) { position.y += stepOffset - ground.distance; isGrounded = true; }
                 else position.y += motion.y;
             }
             transform.position = position;
-            return flags;
         }
         bool Sweep(Vector3 from, Vector3 dir, float distance, out RaycastHit hit)
         {
             var self = transform;
-            return Physics.First(from, dir, rad, distance, Physics.AllLayers, QueryTriggerInteraction.Ignore, c => c.transform.IsChildOf(self), out hit, true);
+            return Physics.First(from, dir, rad, distance, Physics.AllLayers, c => c.transform.IsChildOf(self), out hit, true);
         }
     }
 
@@ -197,7 +194,6 @@ namespace UnityEngine
 
     public sealed class MeshCollider : Collider
     {
-        public bool convex;
         Mesh mesh; Matrix4x4 toWorld, toLocal; float scale = 1;
         public Mesh sharedMesh { get => mesh; set { mesh = value; Moved(); } }
         internal override void Place()
@@ -310,8 +306,8 @@ namespace UnityEngine
         /// <summary>Colliders follow their transforms at every query, so there is nothing to push.</summary>
         public static void SyncTransforms() { }
 
-        static IEnumerable<Collider> Candidates(int mask, QueryTriggerInteraction q) =>
-            colliders.Where(c => c.enabled && !c.destroyed && c.gameObject.activeInHierarchy && (mask & (1 << c.gameObject.layer)) != 0 && !(c.isTrigger && q == QueryTriggerInteraction.Ignore));
+        static IEnumerable<Collider> Candidates(int mask) =>
+            colliders.Where(c => c.enabled && !c.destroyed && c.gameObject.activeInHierarchy && (mask & (1 << c.gameObject.layer)) != 0);
         static bool Touches(Bounds b, Vector3 o, Vector3 d, float r, float max)
         {
             float from = 0, to = Mathf.Min(max, 1e5f); var e = b.extents + Vector3.one * r;
@@ -325,10 +321,10 @@ namespace UnityEngine
             return true;
         }
         /// <summary>With touching, a shape that the sphere already overlaps and moves into counts as a hit at distance 0.</summary>
-        static List<RaycastHit> Hits(Vector3 o, Vector3 direction, float r, float max, int mask, QueryTriggerInteraction q, Func<Collider, bool> skip = null, bool touching = false)
+        static List<RaycastHit> Hits(Vector3 o, Vector3 direction, float r, float max, int mask, Func<Collider, bool> skip = null, bool touching = false)
         {
             var hits = new List<RaycastHit>(); var d = direction.normalized; if (d.sqrMagnitude < .5f) return hits;
-            foreach (var c in Candidates(mask, q).ToList())
+            foreach (var c in Candidates(mask).ToList())
             {
                 if (skip != null && skip(c)) continue;
                 c.Prepare(); if (!Touches(c.box, o, d, r, max)) continue;
@@ -346,19 +342,18 @@ namespace UnityEngine
             hits.Sort((x, y) => x.distance.CompareTo(y.distance));
             return hits;
         }
-        internal static bool First(Vector3 o, Vector3 d, float r, float max, int mask, QueryTriggerInteraction q, Func<Collider, bool> skip, out RaycastHit hit, bool touching = false)
+        internal static bool First(Vector3 o, Vector3 d, float r, float max, int mask, Func<Collider, bool> skip, out RaycastHit hit, bool touching = false)
         {
-            var hits = Hits(o, d, r, max, mask, q, skip, touching); hit = hits.FirstOrDefault(); return hits.Count > 0;
+            var hits = Hits(o, d, r, max, mask, skip, touching); hit = hits.FirstOrDefault(); return hits.Count > 0;
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(origin, direction, out _, maxDistance, layerMask, q);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(origin, direction, 0, maxDistance, layerMask, q, null, out hit);
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Hits(origin, direction, 0, maxDistance, layerMask, q).ToArray();
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Linecast(start, end, out _, layerMask, q);
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hit, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(start, end - start, 0, (end - start).magnitude, layerMask, q, null, out hit);
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(origin, direction, radius, maxDistance, layerMask, q, null, out hit);
-        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Hits(origin, direction, radius, maxDistance, layerMask, q).ToArray();
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(origin, direction, 0, maxDistance, layerMask, null, out hit);
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Hits(origin, direction, 0, maxDistance, layerMask).ToArray();
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hit, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(start, end - start, 0, (end - start).magnitude, layerMask, null, out hit);
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(origin, direction, radius, maxDistance, layerMask, null, out hit);
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Hits(origin, direction, radius, maxDistance, layerMask).ToArray();
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Candidates(layerMask, q).Where(c => { c.Prepare(); var b = c.box; return Vector3.Distance(position, Vector3.Max(b.min, Vector3.Min(b.max, position))) <= radius && c.Distance(position) <= radius; }).ToArray();
+            Candidates(layerMask).Where(c => { c.Prepare(); var b = c.box; return Vector3.Distance(position, Vector3.Max(b.min, Vector3.Min(b.max, position))) <= radius && c.Distance(position) <= radius; }).ToArray();
     }
 }

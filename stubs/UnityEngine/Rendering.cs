@@ -42,7 +42,6 @@ namespace UnityEngine
         public Bounds bounds;
         public Vector3[] vertices { get => verts; set { verts = value; grid = null; RecalculateBounds(); } }
         public int[] triangles { get => tris; set { tris = value; grid = null; } }
-        public int vertexCount => verts.Length;
         internal MeshGrid Grid => grid ??= new MeshGrid(this);
         public void RecalculateBounds()
         {
@@ -67,11 +66,7 @@ namespace UnityEngine
         }
     }
 
-    public class MeshFilter : Component
-    {
-        public Mesh sharedMesh;
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
-    }
+    public class MeshFilter : Component { public Mesh sharedMesh; }
 
     public class Renderer : Component
     {
@@ -103,12 +98,9 @@ namespace UnityEngine
         Vector3[] points = new Vector3[0];
         public float startWidth = 1, endWidth = 1;
         public Color startColor = Color.white, endColor = Color.white;
-        public bool useWorldSpace = true;
         public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
         public float widthMultiplier { get => startWidth; set => startWidth = endWidth = value; }
         public void SetPositions(Vector3[] positions) { for (int i = 0; i < Math.Min(points.Length, positions.Length); i++) points[i] = positions[i]; }
-        public void SetPosition(int index, Vector3 position) => points[index] = position;
-        public Vector3 GetPosition(int index) => points[index];
         public override Bounds bounds { get { var b = new Bounds(points.Length > 0 ? points[0] : transform.position, Vector3.zero); foreach (var p in points) b.Encapsulate(p); return b; } }
     }
 
@@ -123,8 +115,6 @@ namespace UnityEngine
     {
         public TextureWrapMode wrapMode;
         public FilterMode filterMode = FilterMode.Bilinear;
-        public virtual int width => 0;
-        public virtual int height => 0;
     }
 
     public class Texture2D : Texture
@@ -132,19 +122,17 @@ namespace UnityEngine
         readonly int w, h; readonly Color[] pixels;
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear) { w = width; h = height; pixels = new Color[width * height]; }
-        public override int width => w;
-        public override int height => h;
         static Texture2D white;
         public static Texture2D whiteTexture { get { if (white == null) { white = new Texture2D(4, 4); white.SetPixels(Enumerable.Repeat(Color.white, 16).ToArray()); } return white; } }
         public void SetPixel(int x, int y, Color c) => pixels[y * w + x] = c;
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)];
         public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60, nearClipPlane = .3f, farClipPlane = 1000;
+        const float fieldOfView = 60;
+        public float nearClipPlane = .3f;
         /// <summary>The first enabled camera on an active object.</summary>
         public static Camera main => Host.Live<Camera>().FirstOrDefault(c => c.enabled);
         /// <summary>Screen pixels from the bottom left, and depth along the view; points behind come out mirrored.</summary>
