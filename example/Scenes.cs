@@ -61,7 +61,7 @@ public static class Scenes
                 if (!player && mode == Mode.Kreedz) continue;
                 int species = colony == 2 ? 1 : 0; if (rules) species = rules.SpawnSpecies(species, colony);
                 var at = new Vector3(colony % 2 == 1 ? -20 : 20, .45f, (slot - 1) * 3 + (colony > 2 ? 8 : 0));
-                var fighter = new GameObject(player ? "Spieler" : $"Kolonie {colony} · {roles[slot]}") { transform = { position = at, rotation = Quaternion.LookRotation(-at) } };
+                var fighter = new GameObject(player ? "Spieler" : $"Kolonie {colony} · {roles[slot]}") { transform = { position = at, rotation = mode == Mode.Kreedz ? Quaternion.identity : Quaternion.LookRotation(-at) } };
                 var body = fighter.AddComponent<CharacterController>(); body.height = .78f; body.radius = .35f;
                 var team = fighter.AddComponent<AWTeam>(); team.colony = colony; team.role = roles[slot]; team.species = species;
                 if (player)

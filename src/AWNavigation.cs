@@ -17,6 +17,7 @@ public sealed class AWNavigation : MonoBehaviour
     readonly sbyte[] state = new sbyte[Width * Depth];
     readonly float[] ground = new float[Width * Depth];
     readonly Collider[] floor = new Collider[Width * Depth];
+    int start, goal;
     void Awake() => Current = this;
     void OnDestroy() { if (Current == this) Current = null; }
 
@@ -27,7 +28,7 @@ public sealed class AWNavigation : MonoBehaviour
     public List<Vector3> Route(Vector3 from, Vector3 to)
     {
         var path = new List<Vector3>();
-        int start = Cell(from), goal = Cell(to);
+        start = Cell(from); goal = Cell(to);
         if (start < 0 || goal < 0 || start == goal) return path;
         Ends(start, from); Ends(goal, to);
         var cost = new float[state.Length]; var came = new int[state.Length]; var closed = new bool[state.Length];
@@ -65,8 +66,8 @@ public sealed class AWNavigation : MonoBehaviour
         int dx = Mathf.Abs(a / Depth - b / Depth), dz = Mathf.Abs(a % Depth - b % Depth);
         return Mathf.Max(dx, dz) + .4142f * Mathf.Min(dx, dz);
     }
-    bool Step(int from, int to) => to >= 0 && Walkable(to) && Mathf.Abs(ground[to] - ground[from]) <= Climb;
-    void Ends(int cell, Vector3 at) { if (!Walkable(cell) && !floor[cell]) ground[cell] = at.y; state[cell] = 1; }
+    bool Step(int from, int to) => to >= 0 && (Walkable(to) || to == start || to == goal) && Mathf.Abs(ground[to] - ground[from]) <= Climb;
+    void Ends(int cell, Vector3 at) { if (!Walkable(cell) && !floor[cell]) ground[cell] = at.y; }
     bool Walkable(int cell)
     {
         if (state[cell] == 0) state[cell] = (sbyte)(Ground(cell, out ground[cell]) && Clear(cell) ? 1 : 2);
