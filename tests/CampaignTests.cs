@@ -7,7 +7,7 @@ public class CampaignTests
 {
     static AWCombatant Boot(string scene, AWMatchMode.Mode? mode = null)
     {
-        Play.Boot(scene, mode); PlayMore.HoldBots(); var player = Play.Player;
+        Play.Boot(scene, mode); Play.HoldBots(); var player = Play.Player;
         foreach (var f in Play.Fighters.Where(f => f != player)) f.SetSpawn(new Vector3(f.Team.team == 1 ? -50 : 50, .5f, 38));
         return player;
     }
@@ -52,7 +52,7 @@ public class CampaignTests
         Hold(player, new Vector3(-19, 0, -12), 10); Assert.Contains("Vorrat 5", Play.Screen);
         Hold(player, new Vector3(-28, 0, 0));
         var turret = new Vector3(-12, 0, 16); Hold(player, turret);
-        var foe = PlayMore.Bot(2, "Tank"); float before = foe.health; foe.SetSpawn(turret + new Vector3(4.4f, .5f, 0));
+        var foe = Play.Bot(2, "Tank"); float before = foe.health; foe.SetSpawn(turret + new Vector3(4.4f, .5f, 0));
         Assert.True(Play.Until(() => foe.health < before, 2), "the turret point shoots an enemy");
         player.TakeDamage(10000, 2, foe);
         Assert.True(Play.Until(() => player.IsAlive, 14));
@@ -88,7 +88,7 @@ public class CampaignTests
         foreach (var site in sites) Hold(player, site);
         player.SetSpawn(new Vector3(0, .5f, -30)); Session.Run(5);
         Assert.InRange(Round.scores[0], 4, 6);
-        var foe = PlayMore.Bot(2, "Tank"); Hold(player, sites[2], 0); foe.SetSpawn(sites[2] + new Vector3(1, .5f, 0)); Session.Run(.5f);
+        var foe = Play.Bot(2, "Tank"); Hold(player, sites[2], 0); foe.SetSpawn(sites[2] + new Vector3(1, .5f, 0)); Session.Run(.5f);
         Assert.Equal(0, Round.scores[0]); Assert.Contains("umkämpft", Play.Screen);
         foe.SetSpawn(new Vector3(50, .5f, 38)); Session.Run(11);
         Assert.Equal(0, Round.Winner);

@@ -7,7 +7,7 @@ public class CombatTests
 {
     static AWCombatant Setup(string role)
     {
-        Play.Boot("Zuckerberg"); PlayMore.HoldBots(); var player = Play.Player;
+        Play.Boot("Zuckerberg"); Play.HoldBots(); var player = Play.Player;
         foreach (var f in Play.Fighters.Where(f => f != player)) f.SetSpawn(new Vector3(0, .5f, 38));
         player.Team.role = role; player.RefreshFaction();
         return player;
@@ -17,8 +17,8 @@ public class CombatTests
     public void RocketBlastHurtsEnemiesSparesTeammatesAndPushesTheThrower()
     {
         var player = Setup("Rocket"); var ahead = player.transform.forward;
-        var foe = PlayMore.Bot(2, "Tank"); foe.SetSpawn(player.transform.position + ahead * 3);
-        var mate = PlayMore.Bot(1, "Tank"); mate.SetSpawn(foe.transform.position + Vector3.Cross(Vector3.up, ahead) * 1.2f);
+        var foe = Play.Bot(2, "Tank"); foe.SetSpawn(player.transform.position + ahead * 3);
+        var mate = Play.Bot(1, "Tank"); mate.SetSpawn(foe.transform.position + Vector3.Cross(Vector3.up, ahead) * 1.2f);
         float foeHealth = foe.health, mateHealth = mate.health, height = player.transform.position.y;
         Session.Play("Mouse0");
         Assert.True(foe.health < foeHealth); Assert.Equal(mateHealth, mate.health);
@@ -29,8 +29,8 @@ public class CombatTests
     public void GrenadeBlastHurtsEnemiesAndSparesTeammates()
     {
         var player = Setup("Grenade"); var ahead = player.transform.forward;
-        var foe = PlayMore.Bot(2, "Tank"); foe.SetSpawn(player.transform.position + ahead * 12.5f);
-        var mate = PlayMore.Bot(1, "Tank"); mate.SetSpawn(foe.transform.position + Vector3.Cross(Vector3.up, ahead) * 1.5f);
+        var foe = Play.Bot(2, "Tank"); foe.SetSpawn(player.transform.position + ahead * 12.5f);
+        var mate = Play.Bot(1, "Tank"); mate.SetSpawn(foe.transform.position + Vector3.Cross(Vector3.up, ahead) * 1.5f);
         float foeHealth = foe.health, mateHealth = mate.health;
         Session.Play("Mouse0 wait:1");
         Assert.True(foe.health < foeHealth); Assert.Equal(mateHealth, mate.health);
@@ -40,7 +40,7 @@ public class CombatTests
     public void SupportHealsAHurtTeammateAndSaysWhenNobodyNeedsIt()
     {
         var player = Setup("Support");
-        var mate = PlayMore.Bot(1, "Tank"); mate.SetSpawn(player.transform.position + player.transform.forward * 2);
+        var mate = Play.Bot(1, "Tank"); mate.SetSpawn(player.transform.position + player.transform.forward * 2);
         mate.health = 20;
         Session.Play("Mouse1"); Assert.Equal(48, mate.health, 1); Assert.Contains("Sekundärheilung", Play.Screen);
         Session.Play("LeftShift"); Assert.Equal(83, mate.health, 1); Assert.Contains("Pflege erfolgreich", Play.Screen);
@@ -54,9 +54,9 @@ public class CombatTests
     [Fact]
     public void FighterKilledInAWaveModeHatchesAgainAtItsColonySpawn()
     {
-        Play.Boot("Lehmbruch"); PlayMore.HoldBots();
+        Play.Boot("Lehmbruch"); Play.HoldBots();
         var campaign = Play.One<AWCampaign>(); Assert.True(campaign.UsesWaves);
-        var foe = PlayMore.Bot(2, "Tank"); foe.SetSpawn(new Vector3(0, .5f, 30));
+        var foe = Play.Bot(2, "Tank"); foe.SetSpawn(new Vector3(0, .5f, 30));
         float delay = campaign.HatchDelay; var spawn = campaign.SpawnFor(2, Vector3.zero);
         foe.TakeDamage(10000, 1, Play.Player);
         Assert.False(foe.IsAlive);

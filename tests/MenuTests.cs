@@ -11,7 +11,7 @@ public class MenuTests
         Play.Boot("Zuckerberg");
         Session.Play("Escape");
         Assert.Contains("Optionen", Play.Screen); Assert.Equal(0f, Time.timeScale); Assert.True(Play.One<AWPlayer>().InMenu);
-        PlayMore.Click("Fortsetzen");
+        Play.Click("Fortsetzen");
         Assert.Equal(1f, Time.timeScale); Assert.False(Play.One<AWPlayer>().InMenu); Assert.DoesNotContain("Fortsetzen", Play.Screen);
         Session.Play("Escape DownArrow DownArrow DownArrow Return");
         Assert.True(Host.QuitRequested);

@@ -8,7 +8,7 @@ public class ModeTests
     [Fact]
     public void LoneColonyCapturesAndWinsTheControlPoint()
     {
-        Play.Boot("Zuckerberg"); PlayMore.HoldBots();
+        Play.Boot("Zuckerberg"); Play.HoldBots();
         var point = Play.One<AWControlPoint>(); point.winSeconds = 6;
         foreach (var f in Play.Fighters) f.SetSpawn(new Vector3(f.Team.team == 1 ? -20 : 20, .5f, f.transform.position.z));
         Play.Player.SetSpawn(point.transform.position + Vector3.up * .5f);
@@ -21,19 +21,19 @@ public class ModeTests
     [Fact]
     public void TwoColoniesOnThePointKeepItNeutral()
     {
-        Play.Boot("Zuckerberg"); PlayMore.HoldBots();
+        Play.Boot("Zuckerberg"); Play.HoldBots();
         var point = Play.One<AWControlPoint>();
         Play.Player.SetSpawn(point.transform.position + Vector3.up * .5f);
-        PlayMore.Bot(2, "Tank").SetSpawn(point.transform.position + new Vector3(2, .5f, 0));
+        Play.Bot(2, "Tank").SetSpawn(point.transform.position + new Vector3(2, .5f, 0));
         Session.Run(point.captureSeconds * 2);
         Assert.Contains("Punkt neutral", Play.Screen);
     }
 
     static AWCombatant Foe()
     {
-        PlayMore.HoldBots(); var player = Play.Player;
+        Play.HoldBots(); var player = Play.Player;
         foreach (var f in Play.Fighters.Where(f => f != player)) f.SetSpawn(new Vector3(0, .5f, 38));
-        var foe = PlayMore.Bot(2, "Tank"); foe.maxHealth = foe.health = 10000;
+        var foe = Play.Bot(2, "Tank"); foe.maxHealth = foe.health = 10000;
         foe.SetSpawn(player.transform.position + player.transform.forward * 1.5f);
         return foe;
     }
@@ -66,7 +66,7 @@ public class ModeTests
     [Fact]
     public void ColonySugarBuysAnAcidTurret()
     {
-        Play.Boot("Kolonie"); PlayMore.HoldBots(); var player = Play.Player;
+        Play.Boot("Kolonie"); Play.HoldBots(); var player = Play.Player;
         player.SetSpawn(new Vector3(0, .5f, 0));
         Session.Play("F"); Assert.Contains("Kein Zucker in Reichweite", Play.Screen);
         Session.Play("B"); Assert.Contains("30 Zucker nötig · F sammelt Zucker ein", Play.Screen);
@@ -74,7 +74,7 @@ public class ModeTests
         for (int i = 0; i < 3; i++) { player.SetSpawn(crumbs[i].transform.position + new Vector3(1, .2f, 0)); Session.Play("F"); }
         Assert.Contains("+10 Zucker · Vorrat 30", Play.Screen);
         Assert.Equal(crumbs.Length - 3, Object.FindObjectsByType<AWFood>().Length);
-        var foe = PlayMore.Bot(2, "Tank"); foe.SetSpawn(player.transform.position + new Vector3(0, 0, 8));
+        var foe = Play.Bot(2, "Tank"); foe.SetSpawn(player.transform.position + new Vector3(0, 0, 8));
         float before = foe.health;
         Session.Play("B");
         Assert.Contains("Säuredrüse gebaut · Vorrat 0", Play.Screen);

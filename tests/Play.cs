@@ -42,10 +42,7 @@ static class Play
         for (float t = 0; t < seconds; t += Session.Step) { if (condition()) return true; Host.Frame(Session.Step); }
         return condition();
     }
-}
 
-static class PlayMore
-{
     /// <summary>Stops every bot where it stands, so that a test places the fighters itself.</summary>
     public static void HoldBots() { foreach (var bot in UnityEngine.Object.FindObjectsByType<AWBot>()) bot.enabled = false; }
     /// <summary>Clicks inside the first text on the screen that equals the given one.</summary>
@@ -54,5 +51,5 @@ static class PlayMore
         var hit = GUI.Drawn.First(d => d.text.Trim() == text);
         Session.Play($"click:{hit.rect.x + 4},{hit.rect.y + 4}");
     }
-    public static AWCombatant Bot(int colony, string role) => Play.Fighters.First(f => f.Team.team == colony && f.Team.role == role && !f.GetComponent<AWPlayer>());
+    public static AWCombatant Bot(int colony, string role) => Fighters.First(f => f.Team.team == colony && f.Team.role == role && !f.GetComponent<AWPlayer>());
 }

@@ -35,8 +35,6 @@ namespace UnityEngine
         static bool loading, sortNeeded, purgeNeeded;
         static string nextScene;
 
-        internal static int NextId() => ++Object.lastId;
-
         /// <summary>Empties the world and loads the first scene, then runs the AfterSceneLoad hooks once.</summary>
         public static void Start(string firstScene)
         {
@@ -90,7 +88,7 @@ namespace UnityEngine
         static void Clear()
         {
             foreach (var t in Live<Transform>(true).Where(t => t.parent == null).ToList()) DestroyNow(t.gameObject);
-            byType.Clear(); behaviours.Clear(); pendingAwake.Clear(); doomed.Clear(); invokes.Clear(); routines.Clear(); nextScene = null;
+            byType.Clear(); behaviours.Clear(); Physics.colliders.Clear(); pendingAwake.Clear(); doomed.Clear(); invokes.Clear(); routines.Clear(); nextScene = null;
         }
 
         internal static void Register(Component c)
@@ -135,9 +133,10 @@ namespace UnityEngine
             catch (Exception e)
             {
                 while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
-                Errors.Add(e); Debug.LogException(e);
+                Report(e);
             }
         }
+        static void Report(Exception e) { Errors.Add(e); Debug.LogException(e); }
 
         internal static void Awaken(MonoBehaviour b)
         {
@@ -225,7 +224,7 @@ namespace UnityEngine
             {
                 var top = c.stack.Peek(); bool more = false;
                 try { more = top.MoveNext(); }
-                catch (Exception e) { Errors.Add(e); Debug.LogException(e); c.done = true; return; }
+                catch (Exception e) { Report(e); c.done = true; return; }
                 if (!more) { c.stack.Pop(); continue; }
                 switch (top.Current)
                 {

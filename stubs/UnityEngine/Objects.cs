@@ -138,7 +138,7 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
-        internal Component Copy() { var c = (Component)MemberwiseClone(); c.id = Host.NextId(); c.destroyed = false; c.Copied(); return c; }
+        internal Component Copy() { var c = (Component)MemberwiseClone(); c.id = ++lastId; c.destroyed = false; c.Copied(); return c; }
         internal virtual void Copied() { }
     }
 
