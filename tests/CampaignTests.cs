@@ -36,6 +36,14 @@ public class CampaignTests
     }
 
     [Fact]
+    public void PlayerWalksOffTheSpawnSidewaysPastTheHomeNest()
+    {
+        Play.Boot("Lehmbruch"); var player = Play.Player.transform; var spawn = player.position;
+        Session.Play("wait:0.3 turn:135 W*1.5");
+        Assert.True(Vector3.Distance(player.position, spawn) > 2, $"from {spawn} to {player.position}");
+    }
+
+    [Fact]
     public void ConquestMajorityWinsAtOneHundred()
     {
         var player = Boot("Sandwall");

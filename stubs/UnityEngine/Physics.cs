@@ -121,6 +121,15 @@ namespace UnityEngine
             Vector3 Low(Vector3 at) => at + middle - Vector3.up * Half;
             // Sideways: the lower sphere, lifted by the step height, and the upper one slide along what they meet.
             var rest = new Vector3(motion.x, 0, motion.z);
+            // A shape that the capsule already overlaps takes away only the part of the move that goes into it.
+            var start = Low(position) + Vector3.up * stepOffset;
+            foreach (var from in new[] { start, Vector3.Max(start, position + middle + Vector3.up * Half) })
+                foreach (var c in Physics.OverlapSphere(from, rad))
+                    if (!c.transform.IsChildOf(transform))
+                    {
+                        var away = from - c.ClosestPoint(from); var wall = new Vector3(away.x, 0, away.z).normalized;
+                        rest -= wall * Mathf.Min(0, Vector3.Dot(rest, wall));
+                    }
             for (int i = 0; i < 3 && rest.sqrMagnitude > 1e-10f; i++)
             {
                 float length = rest.magnitude; var dir = rest / length;
@@ -142,7 +151,7 @@ namespace UnityEngine
             else
             {
                 // The ground within the step height below, or within this fall, carries the capsule.
-                var start = Low(position) + Vector3.up * stepOffset; float reach = stepOffset - motion.y + skinWidth;
+                start = Low(position) + Vector3.up * stepOffset; float reach = stepOffset - motion.y + skinWidth;
                 if (Sweep(start, Vector3.down, reach, out var ground)) { position.y += stepOffset - ground.distance; isGrounded = true; }
                 else position.y += motion.y;
             }
@@ -151,7 +160,7 @@ namespace UnityEngine
         bool Sweep(Vector3 from, Vector3 dir, float distance, out RaycastHit hit)
         {
             var self = transform;
-            return Physics.First(from, dir, rad, distance, Physics.AllLayers, c => c.transform.IsChildOf(self), out hit, true);
+            return Physics.First(from, dir, rad, distance, Physics.AllLayers, c => c.transform.IsChildOf(self), out hit);
         }
     }
 
@@ -320,31 +329,21 @@ namespace UnityEngine
             }
             return true;
         }
-        /// <summary>With touching, a shape that the sphere already overlaps and moves into counts as a hit at distance 0.</summary>
-        static List<RaycastHit> Hits(Vector3 o, Vector3 direction, float r, float max, int mask, Func<Collider, bool> skip = null, bool touching = false)
+        static List<RaycastHit> Hits(Vector3 o, Vector3 direction, float r, float max, int mask, Func<Collider, bool> skip = null)
         {
             var hits = new List<RaycastHit>(); var d = direction.normalized; if (d.sqrMagnitude < .5f) return hits;
             foreach (var c in Candidates(mask).ToList())
             {
                 if (skip != null && skip(c)) continue;
                 c.Prepare(); if (!Touches(c.box, o, d, r, max)) continue;
-                if (touching)
-                {
-                    var near = c.ClosestPoint(o); var away = o - near;
-                    if (away.magnitude < r)
-                    {
-                        var n = away.magnitude > 1e-5f ? away.normalized : -d;
-                        if (Vector3.Dot(n, d) < 0) { hits.Add(new RaycastHit { distance = 0, normal = n, point = near, collider = c }); continue; }
-                    }
-                }
                 if (c.Cast(o, d, r, max, out float t, out var normal)) hits.Add(new RaycastHit { distance = t, normal = normal, point = o + d * t - normal * r, collider = c });
             }
             hits.Sort((x, y) => x.distance.CompareTo(y.distance));
             return hits;
         }
-        internal static bool First(Vector3 o, Vector3 d, float r, float max, int mask, Func<Collider, bool> skip, out RaycastHit hit, bool touching = false)
+        internal static bool First(Vector3 o, Vector3 d, float r, float max, int mask, Func<Collider, bool> skip, out RaycastHit hit)
         {
-            var hits = Hits(o, d, r, max, mask, skip, touching); hit = hits.FirstOrDefault(); return hits.Count > 0;
+            var hits = Hits(o, d, r, max, mask, skip); hit = hits.FirstOrDefault(); return hits.Count > 0;
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(origin, direction, out _, maxDistance, layerMask, q);
