@@ -150,17 +150,19 @@ namespace UnityEngine
             }
             else
             {
-                // The ground within the step height below, or within this fall, carries the capsule.
+                // The ground within the step height below, or within this fall, carries the capsule; a side steeper than 45° does not.
                 start = Low(position) + Vector3.up * stepOffset; float reach = stepOffset - motion.y + skinWidth;
-                if (Sweep(start, Vector3.down, reach, out var ground)) { position.y += stepOffset - ground.distance; isGrounded = true; }
+                if (Sweep(start, Vector3.down, reach, out var ground, .7f)) { position.y += stepOffset - ground.distance; isGrounded = true; }
                 else position.y += motion.y;
             }
             transform.position = position;
         }
-        bool Sweep(Vector3 from, Vector3 dir, float distance, out RaycastHit hit)
+        /// <summary>The first surface met whose normal rises at least floor (-1: any).</summary>
+        bool Sweep(Vector3 from, Vector3 dir, float distance, out RaycastHit hit, float floor = -1)
         {
             var self = transform;
-            return Physics.First(from, dir, rad, distance, Physics.AllLayers, c => c.transform.IsChildOf(self), out hit);
+            hit = Physics.Hits(from, dir, rad, distance, Physics.AllLayers, c => c.transform.IsChildOf(self)).FirstOrDefault(h => h.normal.y >= floor);
+            return hit.collider != null;
         }
     }
 
@@ -329,7 +331,7 @@ namespace UnityEngine
             }
             return true;
         }
-        static List<RaycastHit> Hits(Vector3 o, Vector3 direction, float r, float max, int mask, Func<Collider, bool> skip = null)
+        internal static List<RaycastHit> Hits(Vector3 o, Vector3 direction, float r, float max, int mask, Func<Collider, bool> skip = null)
         {
             var hits = new List<RaycastHit>(); var d = direction.normalized; if (d.sqrMagnitude < .5f) return hits;
             foreach (var c in Candidates(mask).ToList())
