@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// A computer-controlled fighter. It bites enemies in reach, attacks the enemy nest it was sent
-/// to, and otherwise walks the ground route to its goal, or flies straight at it.
+/// to, closes in on enemies a few units away, and otherwise walks the ground route to its goal,
+/// or flies straight at it.
 /// </summary>
 [RequireComponent(typeof(CharacterController))]
 public sealed class AWBot : MonoBehaviour
@@ -34,16 +35,20 @@ public sealed class AWBot : MonoBehaviour
         if (!fighter || !fighter.IsAlive || !team) return;
         var round = AWColonyRound.Current;
         Transform goal = round ? round.BotObjective(fighter) : target;
-        var enemy = NearestEnemy();
+        var enemy = NearestEnemy(fighter.attackRange);
         if (enemy) { Face(enemy.transform.position - transform.position); fighter.TryAttackTarget(enemy); return; }
         var nest = goal ? goal.GetComponent<AWColonyNest>() : null;
         if (nest && nest.team != team.team && !nest.IsDestroyed && Vector3.Distance(transform.position, nest.transform.position) <= fighter.attackRange)
         { Face(nest.transform.position - transform.position); fighter.TryAttackNest(nest); return; }
-        Move(goal);
+        // An enemy a few units away is closed in on first; a bot carrying an egg keeps to its way home.
+        var near = fighter.Carrying ? null : NearestEnemy(Chase);
+        Move(near ? near.transform : goal);
     }
-    AWCombatant NearestEnemy()
+    /// <summary>How near an enemy must be for the bot to leave its way and close in on it: well inside a control point's radius of 5.</summary>
+    const float Chase = 4f;
+    AWCombatant NearestEnemy(float nearest)
     {
-        AWCombatant best = null; float nearest = fighter.attackRange;
+        AWCombatant best = null;
         foreach (var c in FindObjectsByType<AWCombatant>())
         {
             if (c == fighter || !c.isActiveAndEnabled || !c.IsAlive || !c.Team || c.Team.team == team.team) continue;

@@ -69,12 +69,12 @@ public class MapTests
     }
 
     [Fact]
-    public void ControlPointBotsOfBothColoniesMakeForThePoint()
+    public void ControlPointBotsOfBothColoniesMakeForThePointAndFightThere()
     {
-        Play.Boot("Zuckerberg");
+        Play.Boot("Teichkarte");
         var point = Play.One<AWControlPoint>().transform.position;
         var bots = Object.FindObjectsByType<AWBot>().Select(b => b.GetComponent<AWCombatant>()).ToArray();
-        Assert.True(Play.Until(() => new[] { 1, 2 }.All(team => bots.Any(b => b.Team.team == team && Vector3.Distance(b.transform.position, point) < 5)), 30));
+        Assert.True(Play.Until(() => new[] { 1, 2 }.All(team => bots.Any(b => b.Team.team == team && Vector3.Distance(b.transform.position, point) < 5 && b.health < b.maxHealth)), 20));
     }
 
     [Fact]
