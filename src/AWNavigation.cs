@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Ground paths over a grid of 1-unit cells, searched with A* over the eight neighbours. Each cell
-/// is worked out once and kept.
+/// is worked out once and kept; solid colony nests are looked up again for each route.
 /// </summary>
 public sealed class AWNavigation : MonoBehaviour
 {
@@ -17,20 +17,24 @@ public sealed class AWNavigation : MonoBehaviour
     readonly sbyte[] state = new sbyte[Width * Depth];
     readonly float[] ground = new float[Width * Depth];
     readonly Collider[] floor = new Collider[Width * Depth];
+    readonly bool[] nested = new bool[Width * Depth];
+    static readonly float[] Heights = { .6f, 1.3f };
+    const float Body = .45f;
     int start, goal;
     void Awake() => Current = this;
     void OnDestroy() { if (Current == this) Current = null; }
 
     /// <summary>
     /// The cell centres between the two ends, each on the ground of its cell; empty when there is
-    /// no path. The cells of both ends count as walkable even when a nest stands on them.
+    /// no path. The cells of both ends count as walkable even when a nest stands on them, and a nest
+    /// that holds one of the ends is no obstacle, so that a route still reaches it.
     /// </summary>
     public List<Vector3> Route(Vector3 from, Vector3 to)
     {
         var path = new List<Vector3>();
         start = Cell(from); goal = Cell(to);
         if (start < 0 || goal < 0 || start == goal) return path;
-        Ends(start, from); Ends(goal, to);
+        Ends(start, from); Ends(goal, to); Nests(from, to);
         var cost = new float[state.Length]; var came = new int[state.Length]; var closed = new bool[state.Length];
         for (int i = 0; i < cost.Length; i++) cost[i] = float.MaxValue;
         var open = new SortedSet<(float, int)>(); cost[start] = 0; open.Add((Estimate(start, goal), start));
@@ -66,8 +70,31 @@ public sealed class AWNavigation : MonoBehaviour
         int dx = Mathf.Abs(a / Depth - b / Depth), dz = Mathf.Abs(a % Depth - b % Depth);
         return Mathf.Max(dx, dz) + .4142f * Mathf.Min(dx, dz);
     }
-    bool Step(int from, int to) => to >= 0 && (Walkable(to) || to == start || to == goal) && Mathf.Abs(ground[to] - ground[from]) <= Climb;
+    bool Step(int from, int to) => to >= 0 && (Walkable(to) && !nested[to] || to == start || to == goal) && Mathf.Abs(ground[to] - ground[from]) <= Climb;
     void Ends(int cell, Vector3 at) { if (!Walkable(cell) && !floor[cell]) ground[cell] = at.y; }
+    /// <summary>
+    /// Marks the cells at whose body height a solid colony nest stands, as Clear finds other
+    /// obstacles. Nests are looked up for each route, so a chamber built during the round counts
+    /// from then on.
+    /// </summary>
+    void Nests(Vector3 from, Vector3 to)
+    {
+        System.Array.Clear(nested, 0, nested.Length);
+        foreach (var nest in FindObjectsByType<AWColonyNest>())
+            foreach (var collider in nest.GetComponentsInChildren<Collider>())
+            {
+                if (!collider.enabled || collider.ClosestPoint(from) == from || collider.ClosestPoint(to) == to) continue;
+                var box = collider.bounds;
+                for (int x = Mathf.FloorToInt(box.min.x - Body); x <= Mathf.CeilToInt(box.max.x + Body); x++)
+                    for (int z = Mathf.FloorToInt(box.min.z - Body); z <= Mathf.CeilToInt(box.max.z + Body); z++)
+                    {
+                        int cell = Index(x + HalfX, z + HalfZ);
+                        if (cell < 0 || !Walkable(cell)) continue;
+                        foreach (float up in Heights)
+                        { var at = Centre(cell) + Vector3.up * up; if ((collider.ClosestPoint(at) - at).sqrMagnitude <= Body * Body) nested[cell] = true; }
+                    }
+            }
+    }
     bool Walkable(int cell)
     {
         if (state[cell] == 0) state[cell] = (sbyte)(Ground(cell, out ground[cell]) && Clear(cell) ? 1 : 2);
@@ -89,8 +116,8 @@ public sealed class AWNavigation : MonoBehaviour
     bool Clear(int cell)
     {
         var foot = Centre(cell);
-        foreach (float up in new[] { .6f, 1.3f })
-            foreach (var collider in Physics.OverlapSphere(foot + Vector3.up * up, .45f, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore))
+        foreach (float up in Heights)
+            foreach (var collider in Physics.OverlapSphere(foot + Vector3.up * up, Body, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore))
                 if (!Ignored(collider) && collider != floor[cell]) return false;
         return true;
     }

@@ -44,6 +44,20 @@ public class CampaignTests
     }
 
     [Fact]
+    public void RoyalQueenEscortedFromBesideHerReachesTheNewChamber()
+    {
+        var player = Boot("Wurzelkammern"); Session.Play("F3 Alpha1 Alpha1 Alpha3 Return");
+        player.Pouch = 30; player.SetSpawn(new Vector3(-18.7f, .5f, 0)); Session.Play("G wait:6.5");
+        Assert.Contains("Brutkammer bereit · H bei der Königin", Play.Screen);
+        var nests = Object.FindObjectsByType<AWColonyNest>(); var chamber = nests.Last(n => n.team == 1 && n.kind == AWColonyNest.Kind.Nest);
+        var queen = nests.First(n => n.team == 1 && n.kind == AWColonyNest.Kind.Queen).transform;
+        player.SetSpawn(queen.position + new Vector3(0, .5f, 2)); Session.Play("H");
+        Assert.Contains("Königin auf dem Weg · Eskorte benötigt", Play.Screen);
+        Assert.True(Play.Until(() => { player.SetSpawn(queen.position + new Vector3(0, .5f, 2.5f)); return Play.Screen.Contains("Königin angekommen · Brut schlüpft hier"); }, 30), $"the queen stops at {queen.position}");
+        Assert.True(Round.GetComponent<AWCampaign>().CanHatch(1)); Assert.True(Vector3.Distance(queen.position, chamber.spawn) < 2);
+    }
+
+    [Fact]
     public void ConquestMajorityWinsAtOneHundred()
     {
         var player = Boot("Sandwall");

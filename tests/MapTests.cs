@@ -41,6 +41,18 @@ public class MapTests
     }
 
     [Fact]
+    public void RouteGoesRoundANestUnlessItEndsThere()
+    {
+        Play.Boot("Zuckerberg");
+        var nest = GameObject.CreatePrimitive(PrimitiveType.Sphere); nest.AddComponent<AWColonyNest>();
+        nest.transform.position = new Vector3(0, 1.3f, 0); nest.transform.localScale = Vector3.one * 3.5f;
+        var navigation = new GameObject("Bodennavigation").AddComponent<AWNavigation>();
+        var route = navigation.Route(new Vector3(-10, .1f, 0), new Vector3(10, .1f, 0));
+        Assert.NotEmpty(route); Assert.DoesNotContain(route, p => new Vector2(p.x, p.z).magnitude < 1.5f);
+        Assert.NotEmpty(navigation.Route(new Vector3(-10, .1f, 0), nest.transform.position));
+    }
+
+    [Fact]
     public void WalledInGoalHasNoRoute()
     {
         Play.Boot("Zuckerberg");
