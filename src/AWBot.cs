@@ -35,11 +35,12 @@ public sealed class AWBot : MonoBehaviour
         if (!fighter || !fighter.IsAlive || !team) return;
         var round = AWColonyRound.Current;
         Transform goal = round ? round.BotObjective(fighter) : target;
+        // While it bites it takes no step, but it still falls and is carried by its knockback.
         var enemy = NearestEnemy(fighter.attackRange);
-        if (enemy) { Face(enemy.transform.position - transform.position); fighter.TryAttackTarget(enemy); return; }
+        if (enemy) { Face(enemy.transform.position - transform.position); fighter.TryAttackTarget(enemy); Move(null); return; }
         var nest = goal ? goal.GetComponent<AWColonyNest>() : null;
         if (nest && nest.team != team.team && !nest.IsDestroyed && Vector3.Distance(transform.position, nest.transform.position) <= fighter.attackRange)
-        { Face(nest.transform.position - transform.position); fighter.TryAttackNest(nest); return; }
+        { Face(nest.transform.position - transform.position); fighter.TryAttackNest(nest); Move(null); return; }
         // An enemy a few units away is closed in on first; a bot carrying an egg keeps to its way home.
         var near = fighter.Carrying ? null : NearestEnemy(Chase);
         Move(near ? near.transform : goal);

@@ -52,6 +52,20 @@ public class CombatTests
     }
 
     [Fact]
+    public void BotBitingAnEnemyIsCarriedByKnockbackAndLandsAgain()
+    {
+        var player = Setup("Damage"); player.maxHealth = player.health = 10000;
+        var foe = Play.Bot(2, "Damage"); foe.SetSpawn(player.transform.position + player.transform.forward * 1.5f);
+        Session.Run(.5f); float ground = foe.transform.position.y;
+        foe.GetComponent<AWBot>().enabled = true; Session.Run(.5f);
+        Assert.True(player.health < player.maxHealth, "the bot bites");
+        var start = foe.transform.position; foe.Knockback((foe.transform.position - player.transform.position).normalized * 6 + Vector3.up * 8);
+        Assert.True(Play.Until(() => foe.transform.position.y > ground + 1f, .5f), "the knockback lifts the bot");
+        Assert.True(Play.Until(() => foe.GetComponent<CharacterController>().isGrounded && foe.transform.position.y < ground + .1f, 2f), "the bot lands again");
+        Assert.True(Vector3.Distance(foe.transform.position, start) > 1f);
+    }
+
+    [Fact]
     public void FighterKilledInAWaveModeHatchesAgainAtItsColonySpawn()
     {
         Play.Boot("Lehmbruch"); Play.HoldBots();
