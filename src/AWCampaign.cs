@@ -175,10 +175,10 @@ public sealed class AWCampaign : MonoBehaviour
                     // projection clamped to the segment. In royal rules the forager's current
                     // position is used instead.
                     Vector3 start=route[i-1],edge=route[i]-start;float scanned=Mathf.Clamp01(Vector3.Dot(previousPoint-start,edge)/Mathf.Max(.001f,edge.sqrMagnitude));Vector3 paper=(RoyalEconomy?pos:start+edge*scanned)+Vector3.up*.33f;RaycastHit wall;
-                    // The 9 is a squared distance, so only hostiles within 3 units count. Only a
-                    // linecast hit on something that is neither a combatant nor a nest blocks the
-                    // route.
-                    if((paper-previousPoint).sqrMagnitude<=9&&Physics.Linecast(previousPoint,paper,out wall)&&!wall.collider.GetComponentInParent<AWCombatant>()&&!wall.collider.GetComponentInParent<AWColonyNest>())
+                    // The 9 is a squared distance, so only hostiles within 3 units count. They
+                    // block the route unless a linecast hits something between that is neither a
+                    // combatant nor a nest, a wall that hides the route from them.
+                    if((paper-previousPoint).sqrMagnitude<=9&&!(Physics.Linecast(previousPoint,paper,out wall)&&!wall.collider.GetComponentInParent<AWCombatant>()&&!wall.collider.GetComponentInParent<AWColonyNest>()))
                     {p.blocked=true;if(!wasBlocked)Signal(p.owner,"Nachschubstraße unterbrochen",paper);}
                 }
                 if(p.blocked)break;

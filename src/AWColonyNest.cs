@@ -9,6 +9,7 @@ public sealed class AWColonyNest : MonoBehaviour
     public Kind kind;
     public Vector3 spawn;
     public float buildLeft;
+    Collider[] disabled;
     public bool IsDestroyed => health <= 0f;
     public void TakeDamage(float amount, AWCombatant source = null)
     {
@@ -22,8 +23,10 @@ public sealed class AWColonyNest : MonoBehaviour
         campaign?.NestHit(this);
         if (health > 0f) return;
         // Destruction hides renderers and disables colliders instead of deactivating the object.
+        // The colliders it disables are kept, so that ResetTarget enables just those again.
         foreach (var r in GetComponentsInChildren<Renderer>()) r.enabled = false;
-        foreach (var c in GetComponentsInChildren<Collider>()) c.enabled = false;
+        disabled = GetComponentsInChildren<Collider>().Where(c => c.enabled).ToArray();
+        foreach (var c in disabled) c.enabled = false;
     }
     public void ResetTarget()
     {
@@ -31,6 +34,7 @@ public sealed class AWColonyNest : MonoBehaviour
         // The root's own renderer is skipped and keeps its current state.
         foreach (var r in GetComponentsInChildren<Renderer>())
             if (r.transform != transform) r.enabled = true;
+        if (disabled != null) foreach (var c in disabled) if (c) c.enabled = true;
     }
     void OnGUI()
     {

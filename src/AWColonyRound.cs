@@ -100,7 +100,7 @@ public sealed class AWColonyRound : MonoBehaviour
         {
             int count = Mode == AWMatchMode.Mode.Escort ? 1 : colonyCount;
             // Scene lanes are kept only if their count matches; otherwise each lane runs straight
-            // from its home to the other home, offset 5 units on z.
+            // from its home to the next colony's home, offset 5 units on z.
             if (lanes == null || lanes.Length != count)
             {
                 lanes = new Lane[count];
@@ -110,7 +110,7 @@ public sealed class AWColonyRound : MonoBehaviour
                         points = new[]
                         {
                             homes[k] + new Vector3(0, .7f, k == 0 ? -5 : 5),
-                            homes[1 - k] + new Vector3(0, .7f, k == 0 ? -5 : 5)
+                            homes[(k + 1) % colonyCount] + new Vector3(0, .7f, k == 0 ? -5 : 5)
                         }
                     };
             }

@@ -197,11 +197,11 @@ public sealed class AWRocketBlastVisual : MonoBehaviour
     {
         age+=Time.deltaTime;
         // Grows from 0.35 to 5.2 and fades to transparent over 0.28 s. It is destroyed just after,
-        // at 0.3 s.
+        // at 0.3 s, with its own material.
         transform.localScale=Vector3.one*Mathf.Lerp(0.35f,5.2f,age/0.28f);
         Renderer renderer=GetComponent<Renderer>();
         if (renderer) { Color color=renderer.sharedMaterial.color; color.a=Mathf.Clamp01(1f-age/0.28f); renderer.sharedMaterial.color=color; }
-        if (age>0.3f) Destroy(gameObject);
+        if (age>0.3f) { if (renderer) Destroy(renderer.sharedMaterial); Destroy(gameObject); }
     }
 }
 
@@ -230,7 +230,7 @@ public sealed class AWScorpion : MonoBehaviour
         // Beyond 2.7 units it only moves. Attacks happen only within that range.
         if (nearest>2.7f)
         {
-            vertical+=Physics.gravity.y*Time.deltaTime;
+            vertical=controller.isGrounded?0f:vertical+Physics.gravity.y*Time.deltaTime;
             controller.Move((toTarget.normalized*speed+Vector3.up*vertical)*Time.deltaTime);
             return;
         }
@@ -262,9 +262,9 @@ public sealed class AWScorpion : MonoBehaviour
     private void OnGUI()
     {
         // Without a main camera the point stays at zero and the label is skipped. z>0 keeps labels
-        // behind the camera hidden.
+        // behind the camera hidden, and a dead scorpion shows none.
         Vector3 screen=Camera.main?Camera.main.WorldToScreenPoint(transform.position+Vector3.up*2.4f):Vector3.zero;
-        if (screen.z>0f)
+        if (screen.z>0f&&health>0f)
         {
             GUI.color=new Color(0.95f,0.55f,0.12f);
             // GUI y runs from the top, so the screen y is flipped.
@@ -295,7 +295,7 @@ public static class AWScorpionVisual
         // A unit square pyramid with its apex at +y. Vertex 5 is the base centre used to fan the
         // bottom face.
         mesh.vertices=new[]{new Vector3(0f,0.5f,0f),new Vector3(-0.5f,-0.5f,-0.5f),new Vector3(0.5f,-0.5f,-0.5f),new Vector3(0.5f,-0.5f,0.5f),new Vector3(-0.5f,-0.5f,0.5f),new Vector3(0f,-0.5f,0f)};
-        mesh.triangles=new[]{0,1,2,0,2,3,0,3,4,0,4,1,5,2,1,5,3,2,5,4,3,5,1,4};
+        mesh.triangles=new[]{0,2,1,0,3,2,0,4,3,0,1,4,5,1,2,5,2,3,5,3,4,5,4,1};
         mesh.RecalculateNormals();
         cone.AddComponent<MeshFilter>().sharedMesh=mesh; cone.AddComponent<MeshRenderer>().sharedMaterial=mat;
         return cone;

@@ -118,7 +118,8 @@ public sealed class AWCombatant : MonoBehaviour
         bot = GetComponent<AWBot>();
         team = GetComponent<AWTeam>();
         ApplyRoleStats();
-        Tank = GetComponent<AWTankMechanics>() ?? gameObject.AddComponent<AWTankMechanics>();
+        Tank = GetComponent<AWTankMechanics>();
+        if (!Tank) Tank = gameObject.AddComponent<AWTankMechanics>();
         if (!GetComponent<AWWorkers>()) gameObject.AddComponent<AWWorkers>();
         if (!GetComponent<AWFlightSound>()) gameObject.AddComponent<AWFlightSound>();
     }
@@ -546,7 +547,7 @@ public sealed class AWCombatant : MonoBehaviour
         material.SetFloat("_Surface", 1); material.SetInt("_SrcBlend", 5); material.SetInt("_DstBlend", 10);
         material.SetInt("_ZWrite", 0); material.EnableKeyword("_SURFACE_TYPE_TRANSPARENT"); material.renderQueue = 3000;
         renderer.sharedMaterial = material;
-        Destroy(shield, seconds);
+        Destroy(shield, seconds); Destroy(material, seconds);
     }
     void Die()
     {

@@ -56,7 +56,8 @@ public sealed class AWPlayer : MonoBehaviour
             view.position = transform.TransformPoint(new Vector3(center.x, local.y, center.z));
             camera.nearClipPlane = 0.055f;
         }
-        combatant = GetComponent<AWCombatant>() ?? gameObject.AddComponent<AWCombatant>();
+        combatant = GetComponent<AWCombatant>();
+        if (!combatant) combatant = gameObject.AddComponent<AWCombatant>();
         mapRules = FindAnyObjectByType<AWMapRules>();
         kreedz = FindAnyObjectByType<AWKreedz>();
         // The blocking first class choice is skipped for batch runs and the jump-training mode.

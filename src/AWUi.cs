@@ -38,8 +38,8 @@ public static class AWUi
 	{
 		// Colour channels are rounded into the key, so near-identical colours reuse one cached
 		// style.
-		int key = size * 4096 + (int)anchor * 64 + (bold ? 32 : 0) + Mathf.RoundToInt(color.r * 7) * 4
-			+ Mathf.RoundToInt(color.g * 3) + Mathf.RoundToInt(color.b * 251) * 100000;
+		int key = size * 4096 + (int)anchor * 128 + (bold ? 64 : 0) + Mathf.RoundToInt(color.r * 7) * 8
+			+ Mathf.RoundToInt(color.g * 7) + Mathf.RoundToInt(color.b * 251) * 100000;
 		if (styles.TryGetValue(key, out var found)) return found;
 		var style = new GUIStyle(GUI.skin.label) { fontSize = size, alignment = anchor,
 			fontStyle = bold ? FontStyle.Bold : FontStyle.Normal, wordWrap = false, clipping = TextClipping.Overflow };

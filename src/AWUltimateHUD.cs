@@ -73,8 +73,9 @@ public static class AWUltimateHUD {
 		if(ultimate) {
 			bool ready=player.ultimateCharge>=100;
 			// Charge below 100 is passed negated so Card prints it as a percent instead of
-			// seconds; clamping to 99 keeps 100 % exclusive to the ready state.
-			Card(x,y,cardW,cardH,AWUi.Glyph.Burst,"Q","ULTIMATE",ready?0:-Mathf.Clamp(player.ultimateCharge,0,99),ready?AWUi.Gold:AWUi.Dim);
+			// seconds; clamping to 99 keeps 100 % exclusive to the ready state, and to .01 keeps
+			// an empty charge from reading as the ready 0.
+			Card(x,y,cardW,cardH,AWUi.Glyph.Burst,"Q","ULTIMATE",ready?0:-Mathf.Clamp(player.ultimateCharge,.01f,99),ready?AWUi.Gold:AWUi.Dim);
 			x-=cardW+cardGap;
 		}
 		Card(x,y,cardW,cardH,t.role=="Support"?AWUi.Glyph.Heal:AWUi.Glyph.Dash,"E",AbilityTwo(t),player.Ability2Left,AWUi.Gold);

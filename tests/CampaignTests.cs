@@ -27,12 +27,17 @@ public class CampaignTests
         Assert.Contains("A  | Kolonie 1", Play.Screen); Assert.Contains("B  | Kolonie 1", Play.Screen);
         Assert.True(Play.Until(() => Play.Screen.Contains("Vorrat 10 "), 10), "a forager delivers food");
         Assert.True(Play.Until(() => Play.Screen.Contains("Vorrat 30 "), 20));
+        var foe = Play.Bot(2, "Tank"); foe.SetSpawn(GameObject.Find("Sammlerin").transform.position + new Vector3(1.5f, .5f, 1.5f));
+        Assert.True(Play.Until(() => Play.Screen.Contains("Nachschubstraße unterbrochen"), 1), "an enemy in the open beside the route blocks it");
+        foe.SetSpawn(new Vector3(50, .5f, 38));
         int nests = Object.FindObjectsByType<AWColonyNest>().Count(n => n.team == 1);
         player.SetSpawn(new Vector3(-18.7f, .5f, 0)); Session.Play("G");
         Assert.Equal(nests + 1, Object.FindObjectsByType<AWColonyNest>().Count(n => n.team == 1));
         foreach (var nest in Object.FindObjectsByType<AWColonyNest>().Where(n => n.team == 2)) nest.TakeDamage(5000);
         Session.Run(.1f);
         Assert.Equal(1, Round.Winner); Assert.Contains("Kolonie 1 gewinnt", Play.Screen);
+        var razed = Object.FindObjectsByType<AWColonyNest>().First(n => n.team == 2); razed.ResetTarget();
+        Assert.True(razed.GetComponent<Collider>().enabled, "a nest restored for a new round can be hit again");
     }
 
     [Fact]

@@ -13,6 +13,18 @@ public class MapTests
         var player = Play.Player; player.SetSpawn(scorpion.transform.position + Vector3.right * 1.5f);
         foreach (var bot in Play.Fighters.Where(f => f != player)) bot.SetSpawn(new Vector3(60, 1, 0));
         Assert.True(Play.Until(() => player.health < player.maxHealth, 3));
+        var sting = GameObject.Find("Giftstachel").GetComponent<MeshFilter>().sharedMesh;
+        Assert.True(sting.normals[0].y > 0 && sting.normals[5].y < 0, "the sting's faces look outward");
+    }
+
+    [Fact]
+    public void DesertScorpionThatHasChasedLongFallsAtGravity()
+    {
+        Play.Boot("Staubstadt"); Play.HoldBots();
+        foreach (var f in Play.Fighters) f.SetSpawn(new Vector3(100, 1, 100));
+        var scorpion = Play.One<AWScorpion>().transform; Session.Run(5);
+        scorpion.position += Vector3.up * 3; float height = scorpion.position.y; Session.Run(.2f);
+        Assert.True(scorpion.position.y > height - 1, $"drops from {height} to {scorpion.position.y} in 0.2 s");
     }
 
     [Fact]

@@ -29,6 +29,13 @@ public class ModeTests
         Assert.Contains("Punkt neutral", Play.Screen);
     }
 
+    [Fact]
+    public void PayloadOfFourColoniesLaysALaneForEach()
+    {
+        Play.Boot("Lichtung", AWMatchMode.Mode.Payload);
+        Play.NoErrors(); Assert.Equal(4, Object.FindObjectsByType<Transform>().Count(t => t.name.StartsWith("Nektar-Raupe")));
+    }
+
     static AWCombatant Foe()
     {
         Play.HoldBots(); var player = Play.Player;
