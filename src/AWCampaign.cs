@@ -168,18 +168,18 @@ public sealed class AWCampaign : MonoBehaviour
         {
             foreach(AWCombatant hostile in figures)if(Active(hostile)&&hostile.Team.team!=p.owner)
             {
-                Vector3 previousPoint=hostile.transform.position+Vector3.up*.35f;
+                Vector3 hostilePoint=hostile.transform.position+Vector3.up*.35f;
                 for(int i=1;i<route.Count&&!p.blocked;i++)
                 {
                     // Each segment is tested at the point closest to the hostile, with the
                     // projection clamped to the segment. In royal rules the forager's current
                     // position is used instead.
-                    Vector3 start=route[i-1],edge=route[i]-start;float scanned=Mathf.Clamp01(Vector3.Dot(previousPoint-start,edge)/Mathf.Max(.001f,edge.sqrMagnitude));Vector3 paper=(RoyalEconomy?pos:start+edge*scanned)+Vector3.up*.33f;RaycastHit wall;
+                    Vector3 start=route[i-1],edge=route[i]-start;float along=Mathf.Clamp01(Vector3.Dot(hostilePoint-start,edge)/Mathf.Max(.001f,edge.sqrMagnitude));Vector3 routePoint=(RoyalEconomy?pos:start+edge*along)+Vector3.up*.33f;RaycastHit wall;
                     // The 9 is a squared distance, so only hostiles within 3 units count. They
                     // block the route unless a linecast hits something between that is neither a
                     // combatant nor a nest, a wall that hides the route from them.
-                    if((paper-previousPoint).sqrMagnitude<=9&&!(Physics.Linecast(previousPoint,paper,out wall)&&!wall.collider.GetComponentInParent<AWCombatant>()&&!wall.collider.GetComponentInParent<AWColonyNest>()))
-                    {p.blocked=true;if(!wasBlocked)Signal(p.owner,"Nachschubstraße unterbrochen",paper);}
+                    if((routePoint-hostilePoint).sqrMagnitude<=9&&!(Physics.Linecast(hostilePoint,routePoint,out wall)&&!wall.collider.GetComponentInParent<AWCombatant>()&&!wall.collider.GetComponentInParent<AWColonyNest>()))
+                    {p.blocked=true;if(!wasBlocked)Signal(p.owner,"Nachschubstraße unterbrochen",routePoint);}
                 }
                 if(p.blocked)break;
             }
@@ -519,8 +519,8 @@ public sealed class AWCampaign : MonoBehaviour
     }
     bool SupplyAction(AWCombatant actor)
     {
-        int team=actor.Team.team;bool IsEncounterable(Transform target)=>target&&Vector3.Distance(actor.transform.position,target.position)<InteractionRange&&actor.ClearMeleePath(target);
-        Transform food=droppedFood.FirstOrDefault(IsEncounterable);
+        int team=actor.Team.team;bool InReach(Transform target)=>target&&Vector3.Distance(actor.transform.position,target.position)<InteractionRange&&actor.ClearMeleePath(target);
+        Transform food=droppedFood.FirstOrDefault(InReach);
         if(food)
         {
             // The pouch holds 15, or OutpostCost for a builder with the first perk, and a pickup
@@ -530,12 +530,12 @@ public sealed class AWCampaign : MonoBehaviour
             actor.Pouch+=FoodLoad;droppedFood.Remove(food);UnityEngine.Object.Destroy(food.gameObject);
             Signal(team,"Futter geborgen · J am Nest zum Abliefern",actor.transform.position);return true;
         }
-        if(actor.Pouch>0&&nests.Any(n=>n.team==team&&!n.IsDestroyed&&IsEncounterable(n.transform)))
+        if(actor.Pouch>0&&nests.Any(n=>n.team==team&&!n.IsDestroyed&&InReach(n.transform)))
         {
             ArriveFood(team,actor.Pouch);actor.Pouch=0;Signal(team,"Futter abgeliefert.",actor.transform.position);return true;
         }
         if(!actor.IsBuilder)return false;
-        Point affected=points.FirstOrDefault(p=>p.owner==team&&IsEncounterable(p.marker));
+        Point affected=points.FirstOrDefault(p=>p.owner==team&&InReach(p.marker));
         if(affected==null)return false;
         if(affected.alternate.Count<2){Signal(team,"Kein gedeckter Umweg verfügbar.",actor.transform.position);return true;}
         if(affected.routeBuild>0)return true;
@@ -600,39 +600,39 @@ public sealed class AWCampaign : MonoBehaviour
         }
         return brood[3-team].queen.transform;
     }
-    internal static void bv(bool result,string label){AWParityChecks.Check(result,label);}
+    internal static void Check(bool result,string label){AWParityChecks.Check(result,label);}
     internal void CheckRoyalRules(AWCombatant player,AWCombatant enemy)
     {
         // Each step relies on the state the previous steps left, so their order must stay as it
         // is.
         Brood blue=brood[1],red=brood[2];Point near=points[0],far=points[points.Count-1];
-        bv(CanHatch(1)&&CanHatch(2)&&player.Team.species==0&&enemy.Team.species==1,"royal economy starts with two living chambers and fixed species");
-        float before=blue.queen.health;blue.queen.TakeDamage(100,enemy);bv(Mathf.Approximately(blue.queen.health,before-55),"occupied chamber shields the queen");
+        Check(CanHatch(1)&&CanHatch(2)&&player.Team.species==0&&enemy.Team.species==1,"royal economy starts with two living chambers and fixed species");
+        float before=blue.queen.health;blue.queen.TakeDamage(100,enemy);Check(Mathf.Approximately(blue.queen.health,before-55),"occupied chamber shields the queen");
         player.Team.role="Support";player.SetSpawn(near.marker.position+Vector3.up*.5f);Advance(4.1f);
-        bv(near.owner==1&&near.workerTarget&&near.route.Count>=2&&near.alternate.Count>=2,"captured source has a carrier and a distinct route");
+        Check(near.owner==1&&near.workerTarget&&near.route.Count>=2&&near.alternate.Count>=2,"captured source has a carrier and a distinct route");
         near.travel=0;SupplyRoute(near,0);near.workerTarget.TakeDamage(50,enemy);
-        bv(droppedFood.Count==1&&near.workerReturn==5,"intercepted loaded forager leaves food and returns later");
-        enemy.SetSpawn(droppedFood[0].position+Vector3.up*.25f);bv(SupplyAction(enemy)&&enemy.Pouch==FoodLoad&&droppedFood.Count==0,"opposing colony can take the food");
-        enemy.SetSpawn(red.chamber.transform.position);bv(SupplyAction(enemy)&&enemy.Pouch==0&&stock[2]==FoodLoad,"recovered food credits the receiving colony");
+        Check(droppedFood.Count==1&&near.workerReturn==5,"intercepted loaded forager leaves food and returns later");
+        enemy.SetSpawn(droppedFood[0].position+Vector3.up*.25f);Check(SupplyAction(enemy)&&enemy.Pouch==FoodLoad&&droppedFood.Count==0,"opposing colony can take the food");
+        enemy.SetSpawn(red.chamber.transform.position);Check(SupplyAction(enemy)&&enemy.Pouch==0&&stock[2]==FoodLoad,"recovered food credits the receiving colony");
         // The enemy is moved far away so it neither contests nor blocks the routes below.
         enemy.SetSpawn(Vector3.one*510);
-        bv(SupplyAction(player)&&near.detour&&near.routeBuild==0,"ant builders reroute immediately");
+        Check(SupplyAction(player)&&near.detour&&near.routeBuild==0,"ant builders reroute immediately");
         // Up to 700 steps of 0.25 seconds, 175 simulated seconds, to reach OutpostCost.
         for(int i=0;i<700&&stock[1]<OutpostCost;i++)Advance(.25f);
-        bv(stock[1]==OutpostCost&&figures.Where(c=>c.Team.team==1).All(c=>c.UpgradeTokens==1),"first real delivery grants one choice to every teammate");
+        Check(stock[1]==OutpostCost&&figures.Where(c=>c.Team.team==1).All(c=>c.UpgradeTokens==1),"first real delivery grants one choice to every teammate");
         player.Upgrade(1);player.SetSpawn(SiteForOutpost(1)+Vector3.up*.5f);
-        bv(TryOutpost(player)&&stock[1]==0&&nests[nests.Count-1].buildLeft==3,"build perk halves duration and chamber charges once");
-        AWColonyNest chamber=nests[nests.Count-1];Advance(3.1f);bv(chamber.buildLeft==0&&player.UpgradeTokens==1,"the completed chamber grants a second choice");
-        player.SetSpawn(blue.queen.transform.position+Vector3.up*.4f);bv(SendQueen(player)&&!CanHatch(1),"escort command pauses hatching");
-        Vector3 waiting=blue.queen.transform.position;player.SetSpawn(Vector3.one*500);Advance(.25f);bv(blue.queen.transform.position==waiting,"a queen waits until she has an escort");
+        Check(TryOutpost(player)&&stock[1]==0&&nests[nests.Count-1].buildLeft==3,"build perk halves duration and chamber charges once");
+        AWColonyNest chamber=nests[nests.Count-1];Advance(3.1f);Check(chamber.buildLeft==0&&player.UpgradeTokens==1,"the completed chamber grants a second choice");
+        player.SetSpawn(blue.queen.transform.position+Vector3.up*.4f);Check(SendQueen(player)&&!CanHatch(1),"escort command pauses hatching");
+        Vector3 waiting=blue.queen.transform.position;player.SetSpawn(Vector3.one*500);Advance(.25f);Check(blue.queen.transform.position==waiting,"a queen waits until she has an escort");
         for(int i=0;i<250&&blue.destination;i++){player.SetSpawn(blue.queen.transform.position+Vector3.up*.4f);Advance(.25f);}
-        bv(blue.chamber==chamber&&CanHatch(1),"an escorted queen enables hatching at the new chamber");
+        Check(blue.chamber==chamber&&CanHatch(1),"an escorted queen enables hatching at the new chamber");
         enemy.Team.role="Support";enemy.SetSpawn(far.marker.position+Vector3.up*.4f);Advance(4.1f);
-        bv(SupplyAction(enemy)&&!far.detour&&far.routeBuild>0,"termite detour needs construction");Advance(6.1f);
-        bv(far.detour&&far.mouths.Count==2,"two entrances protect the termite route");far.mouths[0].TakeDamage(150,player);
-        bv(!far.detour&&far.mouths.Count==0,"destroyed entrance exposes delivery again");
-        chamber.TakeDamage(2000,enemy);bv(!CanHatch(1)&&round.Winner==0,"chamber loss stops spawning while the queen lives");
-        blue.queen.TakeDamage(2000,enemy);bv(round.Winner==2,"queen defeat ends the round");
+        Check(SupplyAction(enemy)&&!far.detour&&far.routeBuild>0,"termite detour needs construction");Advance(6.1f);
+        Check(far.detour&&far.mouths.Count==2,"two entrances protect the termite route");far.mouths[0].TakeDamage(150,player);
+        Check(!far.detour&&far.mouths.Count==0,"destroyed entrance exposes delivery again");
+        chamber.TakeDamage(2000,enemy);Check(!CanHatch(1)&&round.Winner==0,"chamber loss stops spawning while the queen lives");
+        blue.queen.TakeDamage(2000,enemy);Check(round.Winner==2,"queen defeat ends the round");
     }
     class Point{public Transform marker,worker;public LineRenderer line;public int owner,captor,service;public float capture,travel,clock;public bool contested,blocked;public AWColonyNest destination,workerTarget;public float routeBuild,workerReturn;public bool detour;
         /// <summary>

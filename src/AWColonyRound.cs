@@ -76,15 +76,15 @@ public sealed class AWColonyRound : MonoBehaviour
             c.Team.colony = k + 1;
             // Royal rules set the species to the colony index; otherwise the map rules may swap
             // it.
-            int az = royal ? k : map ? map.SpawnSpecies(c.Team.species, k + 1) : c.Team.species;
+            int species = royal ? k : map ? map.SpawnSpecies(c.Team.species, k + 1) : c.Team.species;
             // A species change clears the special class flags and rebuilds the visual, which takes
             // a 1-based species.
-            if (royal || az != c.Team.species)
+            if (royal || species != c.Team.species)
             {
-                c.Team.species = az;
+                c.Team.species = species;
                 c.Team.dungBeetle = false;
                 c.Team.shieldTank = false;
-                AWAntVisual.Build(c.gameObject, az + 1, c.Team.role);
+                AWAntVisual.Build(c.gameObject, species + 1, c.Team.role);
                 c.RefreshFaction();
             }
             // Each further fighter of a colony spawns 1.5 units further along z.

@@ -206,7 +206,7 @@ public sealed class AWCombatant : MonoBehaviour
         // and the first hit ends the attack.
         if (!enemy)
         {
-            AWScorpion treeBurrower = null;
+            AWScorpion nearestScorpion = null;
             float nearest = attackRange;
             foreach (var scorpion in FindObjectsByType<AWScorpion>())
             {
@@ -214,9 +214,9 @@ public sealed class AWCombatant : MonoBehaviour
                 float distance = delta.magnitude;
                 // Scorpions need no clear path, and the facing test is strict here.
                 if (distance > nearest || Vector3.Dot(origin.forward, delta.normalized) <= .25f) continue;
-                nearest = distance; treeBurrower = scorpion;
+                nearest = distance; nearestScorpion = scorpion;
             }
-            if (treeBurrower) { treeBurrower.TakeDamage(damage); GrantUltimateCharge(10); ShowMessage("Treffer am Skorpion"); return true; }
+            if (nearestScorpion) { nearestScorpion.TakeDamage(damage); GrantUltimateCharge(10); ShowMessage("Treffer am Skorpion"); return true; }
 
             AWColonyNest nest = null;
             float nestDistance = attackRange;
@@ -315,8 +315,8 @@ public sealed class AWCombatant : MonoBehaviour
         }
         if (team.role == "Damage")
         {
-            var called = FindNearestEnemy(3.8f);
-            if (called) { called.TakeDamage(55, team.team, this); ShowMessage("Stachelstoß: 55 Schaden"); }
+            var target = FindNearestEnemy(3.8f);
+            if (target) { target.TakeDamage(55, team.team, this); ShowMessage("Stachelstoß: 55 Schaden"); }
             else ShowMessage("Stachelstoß: kein Gegner nah genug");
             return;
         }
@@ -392,9 +392,9 @@ public sealed class AWCombatant : MonoBehaviour
                 {
                     // Includes the caster. Only allies who actually gained health are counted, and
                     // the charge goes to the healed ally.
-                    float healed_amount = Mathf.Min(45, ally.maxHealth - ally.health);
-                    ally.health += healed_amount;
-                    if (healed_amount > 0) { ally.GrantUltimateCharge(healed_amount * .2f); healed++; }
+                    float healedAmount = Mathf.Min(45, ally.maxHealth - ally.health);
+                    ally.health += healedAmount;
+                    if (healedAmount > 0) { ally.GrantUltimateCharge(healedAmount * .2f); healed++; }
                 }
             ShowMessage($"Nektarwelle · {healed} Verbündete geheilt");
             return;

@@ -164,8 +164,8 @@ public sealed class AWFlightSound:MonoBehaviour
         float speed=(transform.position-lastPosition).magnitude/Mathf.Max(.001f,elapsed);lastPosition=transform.position;
         int species=actor.Team.species;
         // Species 12 buzzes but has no case in Kind, so it uses "kaefer".
-        bool is_flying_species=species==3||species==4||species==8||species==9||species==10||species==12;
-        bool active=elapsed>0 && is_flying_species && actor.IsAlive && AWSound.Volume>0 && ((map && map.IsFlightMap) || (controller && !controller.isGrounded));
+        bool flyingSpecies=species==3||species==4||species==8||species==9||species==10||species==12;
+        bool active=elapsed>0 && flyingSpecies && actor.IsAlive && AWSound.Volume>0 && ((map && map.IsFlightMap) || (controller && !controller.isGrounded));
         // The speed factor rises from 0.45 at rest to 1 at about 8.5 units/s; at 4 units/s it is
         // 0.71. The local player hears a quieter, non-spatial buzz.
         float target=active?AWSound.Volume*(player?.055f:.105f)*Mathf.Clamp(.45f+speed*.065f,.45f,1f):0f;

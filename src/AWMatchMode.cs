@@ -138,7 +138,7 @@ public sealed class AWMatchMode : MonoBehaviour
                 if (!team) return null;
                 // carryingEgg is one flag for the whole component, so only one egg can be carried
                 // at a time.
-                if (carryingEgg && nests.TryGetValue(team.team, out var base0)) return base0;
+                if (carryingEgg && nests.TryGetValue(team.team, out var home)) return home;
                 GameObject stolen = null; float shortest = float.MaxValue;
                 foreach (var pair in eggs) if (pair.Key != team.team && pair.Value) { float d = Vector3.Distance(actor.transform.position, pair.Value.transform.position); if (d < shortest) { shortest = d; stolen = pair.Value; } }
                 return stolen ? stolen.transform : null;

@@ -482,13 +482,13 @@ public sealed class AWPlayer : MonoBehaviour
         GUI.matrix = Matrix4x4.Scale(new Vector3(scale, scale, 1f)) * old;
         if (!chooseClass)
         {
-            Color access = air ? new Color(.35f,.71f,1f) : new Color(.66f,.78f,.39f);
+            Color accent = air ? new Color(.35f,.71f,1f) : new Color(.66f,.78f,.39f);
             AWPortraitCards.Begin("Volk auswählen", air ? "LUFT" : "BODEN", width, height, left);
             int[] species = SpeciesFor(air);
             for (int i = 0; i < species.Length; i++)
             {
                 int face = species[i];
-                if (AWPortraitCards.Button(AWPortraitCards.CardRect(sceneRect, i, species.Length, 5), AWPortraitCards.FactionId(face), AWClassCatalog.SpeciesName(face), access, face == selectedSpecies, i + 1))
+                if (AWPortraitCards.Button(AWPortraitCards.CardRect(sceneRect, i, species.Length, 5), AWPortraitCards.FactionId(face), AWClassCatalog.SpeciesName(face), accent, face == selectedSpecies, i + 1))
                 { selectedSpecies = face; OpenClasses(); break; }
             }
             AWPortraitCards.Footer("Pfeile oder Maus · Enter weiter · Rücktaste zurück", width, height);

@@ -48,8 +48,8 @@ public static class AWUltimateHUD {
 		AWUi.Hexagon(c,21,new Color(role.r,role.g,role.b,.45f),1);
 		AWUi.Draw(AWUi.RoleGlyph(t.role),c,10,role);
 		AWUi.Text(new Rect(panel.x+78,panel.y+7,230,22),t.ClassName,17,AWUi.Bright,TextAnchor.MiddleLeft);
-		string rl=t.role=="Tank"?(t.shieldTank?"Schildtank":"Tank"):t.role=="Support"?"Unterstützung":t.role=="Rocket"?"Raketenwerfer":t.role=="Grenade"?"Granatwerfer":"Schaden";
-		AWUi.Text(new Rect(panel.x+78,panel.y+27,230,16),AWText.T(rl)+" / "+AWText.T(t.FactionName),12,AWUi.Sky,TextAnchor.MiddleLeft);
+		string roleName=t.role=="Tank"?(t.shieldTank?"Schildtank":"Tank"):t.role=="Support"?"Unterstützung":t.role=="Rocket"?"Raketenwerfer":t.role=="Grenade"?"Granatwerfer":"Schaden";
+		AWUi.Text(new Rect(panel.x+78,panel.y+27,230,16),AWText.T(roleName)+" / "+AWText.T(t.FactionName),12,AWUi.Sky,TextAnchor.MiddleLeft);
 		// A max health of zero or less shows an empty bar rather than dividing by zero.
 		float p=player.maxHealth>0?Mathf.Clamp01(player.health/player.maxHealth):0;
 		Color fill=p>.55f?AWUi.Good:p>.25f?AWUi.Warn:AWUi.Bad;
