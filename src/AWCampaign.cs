@@ -480,7 +480,7 @@ public sealed class AWCampaign : MonoBehaviour
         if(route.Count==0)
         {
             Vector3 a=origin+Vector3.up*.55f,b=end+Vector3.up*.55f;
-            if(System.Linq.Enumerable.Any(Physics.RaycastAll(a,(b-a).normalized,Vector3.Distance(a,b)),hit=>!hit.collider.GetComponentInParent<AWCombatant>()&&!hit.collider.GetComponentInParent<AWColonyNest>()))return route;
+            if(Physics.RaycastAll(a,(b-a).normalized,Vector3.Distance(a,b)).Any(hit=>!hit.collider.GetComponentInParent<AWCombatant>()&&!hit.collider.GetComponentInParent<AWColonyNest>()))return route;
         }
         route.Insert(0,origin);route.Add(end);return route;
     }

@@ -129,8 +129,7 @@ public sealed class AWColonyRound : MonoBehaviour
                 q.name = "Koenigin Kolonie " + (k + 1);
                 q.transform.position = homes[k] + Vector3.up * .7f;
                 q.transform.localScale = new(2, 1.4f, 2);
-                queens[k]
-                        = q.AddComponent<AWColonyNest>();
+                queens[k] = q.AddComponent<AWColonyNest>();
                 // The queen replaces the home marker as the colony objective; its sphere renderer
                 // is hidden behind the spawned model.
                 queens[k].team = k + 1; queens[k].health = 1500; objectives[k] = q.transform;

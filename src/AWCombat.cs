@@ -68,7 +68,7 @@ public static class AWPortraitCards
         // A locked card never shows a focus outline and never reports a click.
         return allowed&&GUI.Button(card,GUIContent.none,GUIStyle.none);
     }
-    public static bool Button(Rect card,int portrait,string name,Color accent,bool selected,int number,System.Nullable<AWUi.Glyph> role=null)
+    public static bool Button(Rect card,int portrait,string name,Color accent,bool selected,int number,AWUi.Glyph? role=null)
     {
         bool focused=selected||card.Contains(Event.current.mousePosition); float border=focused?3f:1f; float labelHeight=Mathf.Clamp(card.height*0.23f,24f,33f);
         Fill(card,focused?accent:Border);

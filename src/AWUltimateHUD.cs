@@ -125,7 +125,7 @@ public static class AWUltimateHUD {
 		// first because HideAndDontSave textures are not unloaded on their own.
 		if(!ringTexture||ringPercent!=percent){ if(ringTexture)UnityEngine.Object.Destroy(ringTexture); ringTexture=MakeRing(percent); ringPercent=percent; }
 		GUI.DrawTexture(ring,ringTexture,ScaleMode.StretchToFill,true);
-		Text(new Rect(ring.x,ring.y+11,ring.width,25),ready?"Q":"Q",center);
+		Text(new Rect(ring.x,ring.y+11,ring.width,25),"Q",center);
 		Text(new Rect(r.x+5,r.y+29,r.width-10,19),ready?"BEREIT":percent+"%  GELADEN",new GUIStyle(center){fontSize=10,normal={textColor=ready?new Color(1,.72f,.22f):Color.white}});
 		Text(new Rect(r.x+5,r.y+49,r.width-10,17),"ULTIMATE",title);
 		if(ready)Panel(new Rect(r.x,r.y+r.height-3,r.width,3),new Color(1,.62f,.14f));
