@@ -606,7 +606,7 @@ public sealed class AWCampaign : MonoBehaviour
         // Each step relies on the state the previous steps left, so their order must stay as it
         // is.
         Brood blue=brood[1],red=brood[2];Point near=points[0],far=points[points.Count-1];
-        Check(CanHatch(1)&&CanHatch(2)&&player.Team.species==0&&enemy.Team.species==1,"royal economy starts with two living chambers and fixed species");
+        Check(CanHatch(1)&&CanHatch(2)&&player.Team.species==AWSpecies.Ants&&enemy.Team.species==AWSpecies.Termites,"royal economy starts with two living chambers and fixed species");
         float before=blue.queen.health;blue.queen.TakeDamage(100,enemy);Check(Mathf.Approximately(blue.queen.health,before-55),"occupied chamber shields the queen");
         player.Team.role="Support";player.SetSpawn(near.marker.position+Vector3.up*.5f);Advance(4.1f);
         Check(near.owner==1&&near.workerTarget&&near.route.Count>=2&&near.alternate.Count>=2,"captured source has a carrier and a distinct route");

@@ -11,7 +11,7 @@ public sealed class AWInsectMotion:MonoBehaviour{
     private void LateUpdate(){
         AWTankMechanics tank=GetComponentInParent<AWTankMechanics>();if(head)head.localRotation=Quaternion.Slerp(head.localRotation,Quaternion.Euler(tank&&tank.Entrenched?70:0,0,0),Time.deltaTime*8);
         // Speed is capped at 10 units/s. Species 0 and 1 stride 1.7 times faster.
-        float moved=(transform.position-last).magnitude/Mathf.Max(.001f,Time.deltaTime);last=transform.position;AWTeam team=GetComponentInParent<AWTeam>();float speed=team&&(team.species==0||team.species==1)?1.7f:1;phase+=Time.deltaTime*Mathf.Min(moved,10)*8*speed;
+        float moved=(transform.position-last).magnitude/Mathf.Max(.001f,Time.deltaTime);last=transform.position;AWTeam team=GetComponentInParent<AWTeam>();float speed=team&&(team.species==AWSpecies.Ants||team.species==AWSpecies.Termites)?1.7f:1;phase+=Time.deltaTime*Mathf.Min(moved,10)*8*speed;
         // Alternate legs are offset by π so neighbours swing opposite. Below 0.05 units/s the legs
         // straighten.
         for(int i=0;i<legs.Length;i++) legs[i].localRotation=Quaternion.Euler(moved>.05f?Mathf.Sin(phase+i*Mathf.PI)*22:0,0,moved>.05f?Mathf.Cos(phase+i*Mathf.PI)*9:0);

@@ -24,7 +24,7 @@ public sealed class AWMapRules : MonoBehaviour
         {
             case MapKind.Pond: return species == 14;
             case MapKind.Flight: return AWClassCatalog.FliesSpecies(species);
-            case MapKind.HillWar: return species == 0 || species == 1;
+            case MapKind.HillWar: return species == AWSpecies.Ants || species == AWSpecies.Termites;
             case MapKind.Ground: return !AWClassCatalog.FliesSpecies(species);
             default: return true;
         }
@@ -48,7 +48,7 @@ public sealed class AWMapRules : MonoBehaviour
     /// </summary>
     public int SpawnSpecies(int species, int colony)
     {
-        if (kind == MapKind.HillWar) return colony == 2 ? 1 : 0;
+        if (kind == MapKind.HillWar) return colony == 2 ? AWSpecies.Termites : AWSpecies.Ants;
         return AllowsSpecies(species) ? species : NextAllowed(species, 1);
     }
     void Start()

@@ -94,8 +94,8 @@ public sealed class AWPlayer : MonoBehaviour
     /// Species 2 gets a seventh slot (6). In royal mode species 1 loses slot 1. Slot 0 is never
     /// removed, so Slots()[0] is always 0.
     /// </summary>
-    int[] Slots() => Enumerable.Range(0, selectedSpecies == 2 ? 7 : 6)
-        .Where(slot => !RoyalSelection || selectedSpecies != 1 || slot != 1).ToArray();
+    int[] Slots() => Enumerable.Range(0, selectedSpecies == (int)WormSpecies.DungBeetle ? 7 : 6)
+        .Where(slot => !RoyalSelection || selectedSpecies != AWSpecies.Termites || slot != 1).ToArray();
 
     void SelectSpecies(int direction)
     {
@@ -339,7 +339,7 @@ public sealed class AWPlayer : MonoBehaviour
     {
         AWColonyRound.Current?.Drop(combatant);
         // The dung-beetle flag is set only for species 2 in slot 6.
-        team.dungBeetle = selectedSpecies == 2 && selectedClass == 6;
+        team.dungBeetle = selectedSpecies == (int)WormSpecies.DungBeetle && selectedClass == 6;
         // The species must be set before the role. Every role setter multiplies by the new
         // species' speed and rebuilds the model for it. The speed SetSpecies computes from the old
         // role is then overwritten below.
@@ -510,7 +510,7 @@ public sealed class AWPlayer : MonoBehaviour
             Rect detail = new Rect(detailLeft, leftColumn.y, width - left - detailLeft, leftColumn.height);
             string role = hovered == 1 || hovered == 6 ? "Tank" : hovered == 2 ? "Unterstützung" : hovered == 3 ? "Schildtank" : hovered == 4 ? "Raketenwerfer" : hovered == 5 ? "Granatwerfer" : "Schaden";
             // Preview rows follow slot numbers, except that species 0 in slot 1 uses row 7.
-            AWPortraitCards.Detail(detail, AWPortraitCards.ClassId(selectedSpecies, hovered), ClassLabel(hovered), role, air ? "Fliegt" : "Boden", ClassAccent(hovered), abilityPreviews[hovered == 1 && selectedSpecies == 0 ? 7 : hovered]);
+            AWPortraitCards.Detail(detail, AWPortraitCards.ClassId(selectedSpecies, hovered), ClassLabel(hovered), role, air ? "Fliegt" : "Boden", ClassAccent(hovered), abilityPreviews[hovered == 1 && selectedSpecies == AWSpecies.Ants ? 7 : hovered]);
             if (AWUi.RowButton(new Rect(detail.x, detail.yMax - 36f, detail.width, 36f), "Spielen", true)) ConfirmClass();
             AWPortraitCards.Footer("Pfeile oder Maus · Enter spielen · Rücktaste zurück", width, height);
         }

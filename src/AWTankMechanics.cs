@@ -8,8 +8,8 @@ public sealed class AWTankMechanics : MonoBehaviour
 {
 	const float BallRecoverySeconds = 25f;
 	AWCombatant actor;
-	public bool IsDung => actor && actor.Team && actor.Team.dungBeetle && actor.Team.species == 2; // Coprinae
-	public bool IsDoor => actor && actor.Team && actor.Team.species == 0 && actor.Team.role == "Tank" && !actor.Team.shieldTank; // Myrmicinae
+	public bool IsDung => actor && actor.Team && actor.Team.dungBeetle && actor.Team.species == (int)WormSpecies.DungBeetle; // Coprinae
+	public bool IsDoor => actor && actor.Team && actor.Team.species == AWSpecies.Ants && actor.Team.role == "Tank" && !actor.Team.shieldTank; // Myrmicinae
 	public bool Entrenched { get; private set; }
 	public Vector3 Facing { get; private set; }
 	public float BallReadyAt { get; private set; }

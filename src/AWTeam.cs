@@ -15,5 +15,5 @@ public sealed class AWTeam : MonoBehaviour
 	public int team { get => colony > 0 ? colony : speciesTeam; set => speciesTeam = value; }
 	public int species { get => speciesTeam - 1; set => speciesTeam = Mathf.Clamp(value + 1, 1, 15); }
 	public string FactionName => AWClassCatalog.SpeciesName(species);
-	public string ClassName => dungBeetle && species == 2 ? "Mistkäfer" : shieldTank ? AWClassCatalog.ShieldTankName(species) : AWClassCatalog.ClassName(species, role);
+	public string ClassName => dungBeetle && species == (int)WormSpecies.DungBeetle ? "Mistkäfer" : shieldTank ? AWClassCatalog.ShieldTankName(species) : AWClassCatalog.ClassName(species, role);
 }
