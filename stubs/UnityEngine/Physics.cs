@@ -343,16 +343,16 @@ namespace UnityEngine
             hits.Sort((x, y) => x.distance.CompareTo(y.distance));
             return hits;
         }
-        internal static bool First(Vector3 o, Vector3 d, float r, float max, int mask, Func<Collider, bool> skip, out RaycastHit hit)
+        internal static bool First(Vector3 o, Vector3 d, float r, float max, int mask, out RaycastHit hit)
         {
-            var hits = Hits(o, d, r, max, mask, skip); hit = hits.FirstOrDefault(); return hits.Count > 0;
+            var hits = Hits(o, d, r, max, mask); hit = hits.FirstOrDefault(); return hits.Count > 0;
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(origin, direction, out _, maxDistance, layerMask, q);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(origin, direction, 0, maxDistance, layerMask, null, out hit);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(origin, direction, 0, maxDistance, layerMask, out hit);
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Hits(origin, direction, 0, maxDistance, layerMask).ToArray();
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hit, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(start, end - start, 0, (end - start).magnitude, layerMask, null, out hit);
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(origin, direction, radius, maxDistance, layerMask, null, out hit);
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hit, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(start, end - start, 0, (end - start).magnitude, layerMask, out hit);
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(origin, direction, radius, maxDistance, layerMask, out hit);
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Hits(origin, direction, radius, maxDistance, layerMask).ToArray();
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Candidates(layerMask).Where(c => { c.Prepare(); var b = c.box; return Vector3.Distance(position, Vector3.Max(b.min, Vector3.Min(b.max, position))) <= radius && c.Distance(position) <= radius; }).ToArray();
